@@ -363,7 +363,7 @@ namespace Privivio.Text
 		/// </summary>
 		public override WordForms NounFormFromNumeral(Int64 numeralValue, NumeralType numeralType, WordGender numeralGender, WordForms numeralForm)
 		{
-			return (numeralValue == 1 ? WordForms.Singular : WordForms.Plural);
+			return (numeralValue == 1 ? WordForms.EN_Singular : WordForms.EN_Plural);
 		}
 
 		#endregion

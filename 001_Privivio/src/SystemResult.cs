@@ -1,0 +1,13 @@
+namespace Privivio
+{
+	/// <summary>
+	/// Win32 error codes that the libraries test for.
+	/// </summary>
+	public enum SystemResult
+	{
+		ERROR_SUCCESS = 0,
+		OperationCompleted = 0,
+		NoMoreFiles = 18,
+		MoreDataAvailable = 234,
+	}
+}
