@@ -351,7 +351,7 @@ namespace Privivio.Platform
                     yield return new RegistryKeyInfo(
                         new string(name, 0, nameLength),
                         new string(classValue, 0, classLength),
-                        DateTime.FromFileTime(((long)lastWriteTime.dwHighDateTime << 32) + lastWriteTime.dwLowDateTime));
+                        DateTime.FromFileTime(((long)lastWriteTime.dwHighDateTime << 32) + (uint)lastWriteTime.dwLowDateTime));
                 }
             }
         }

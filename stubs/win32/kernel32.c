@@ -136,10 +136,12 @@ static const struct { LONG code; const char *text; } messages[] =
 	{ ERROR_NO_MORE_ITEMS, "No more items are available." },
 	{ ERROR_DIRECTORY, "The name is not a directory." },
 	{ ERROR_MR_MID_NOT_FOUND, "No message is known for the code." },
+	{ ERROR_KEY_DELETED, "The registry key has been deleted." },
 	{ ERROR_REQUEST_ABORTED, "The request was cancelled." },
 	{ ERROR_INVALID_TRANSACTION, "The transaction handle is not valid." },
 	{ ERROR_TRANSACTION_NOT_ACTIVE, "The transaction is not active." },
 	{ ERROR_TRANSACTION_REQUEST_NOT_VALID, "The request does not fit the transaction's state." },
+	{ ERROR_TRANSACTION_NOT_REQUESTED, "The enlistment was not asked for that answer." },
 	{ ERROR_TRANSACTION_ALREADY_ABORTED, "The transaction has already been rolled back." },
 	{ ERROR_TRANSACTION_ALREADY_COMMITTED, "The transaction has already been committed." },
 	{ ERROR_TRANSACTION_NOT_FOUND, "The transaction does not exist." },
@@ -176,4 +178,112 @@ API void *GetProcAddress(void *module, const char *name)
 	if (address == NULL)
 		errno = ERROR_PROC_NOT_FOUND;
 	return address;
+}
+
+/* The handle table: handle values are small multiples of four, never zero or -1. */
+static struct { enum handle_kind kind; void *object; void (*release)(void *); } *handles;
+static size_t handle_capacity;
+
+HANDLE handle_new(enum handle_kind kind, void *object, void (*release)(void *))
+{
+	pthread_mutex_lock(&win32_lock);
+	size_t index = 0;
+	while (index < handle_capacity && handles[index].kind != HANDLE_FREE)
+		index++;
+	if (index == handle_capacity)
+	{
+		size_t capacity = handle_capacity ? handle_capacity * 2 : 64;
+		handles = realloc(handles, capacity * sizeof *handles);
+		memset(handles + handle_capacity, 0, (capacity - handle_capacity) * sizeof *handles);
+		handle_capacity = capacity;
+	}
+	handles[index].kind = kind;
+	handles[index].object = object;
+	handles[index].release = release;
+	pthread_mutex_unlock(&win32_lock);
+	return (HANDLE)(uintptr_t)((index + 1) * 4);
+}
+
+static long handle_index(HANDLE handle)
+{
+	uintptr_t value = (uintptr_t)handle;
+	if (value == 0 || value % 4 != 0 || value / 4 > handle_capacity || handles[value / 4 - 1].kind == HANDLE_FREE)
+		return -1;
+	return (long)(value / 4 - 1);
+}
+
+/* Returns the object of a handle of the given kind, or NULL with ERROR_INVALID_HANDLE. */
+void *handle_get(HANDLE handle, enum handle_kind kind)
+{
+	pthread_mutex_lock(&win32_lock);
+	long index = handle_index(handle);
+	void *object = (index >= 0 && handles[index].kind == kind) ? handles[index].object : NULL;
+	pthread_mutex_unlock(&win32_lock);
+	if (object == NULL)
+		errno = ERROR_INVALID_HANDLE;
+	return object;
+}
+
+/* Closes a handle of the given kind, or of any kind for HANDLE_FREE. */
+BOOL handle_close(HANDLE handle, enum handle_kind kind)
+{
+	pthread_mutex_lock(&win32_lock);
+	long index = handle_index(handle);
+	if (index < 0 || (kind != HANDLE_FREE && handles[index].kind != kind))
+	{
+		pthread_mutex_unlock(&win32_lock);
+		return fail(ERROR_INVALID_HANDLE);
+	}
+	void *object = handles[index].object;
+	void (*release)(void *) = handles[index].release;
+	handles[index].kind = HANDLE_FREE;
+	if (release)
+		release(object);
+	pthread_mutex_unlock(&win32_lock);
+	return TRUE;
+}
+
+API BOOL CloseHandle(HANDLE handle)
+{
+	return handle_close(handle, HANDLE_FREE);
+}
+
+static DWORD error_mode;
+
+API DWORD SetErrorMode(DWORD mode)
+{
+	pthread_mutex_lock(&win32_lock);
+	DWORD previous = error_mode;
+	error_mode = mode;
+	pthread_mutex_unlock(&win32_lock);
+	return previous;
+}
+
+/* What the process registered for its restart; nothing restarts a process here. */
+#define RESTART_MAX_CMD_LINE 1024
+static WCHAR restart_command_line[RESTART_MAX_CMD_LINE + 1];
+static DWORD restart_flags;
+static BOOL restart_registered;
+
+API LONG RegisterApplicationRestart(const WCHAR *commandLine, DWORD flags)
+{
+	size_t length = commandLine ? u16len(commandLine) : 0;
+	if (length > RESTART_MAX_CMD_LINE || flags > 0xF)
+		return E_INVALIDARG;
+	pthread_mutex_lock(&win32_lock);
+	memcpy(restart_command_line, commandLine ? commandLine : (const WCHAR *)u"", (length + 1) * sizeof(WCHAR));
+	restart_flags = flags;
+	restart_registered = TRUE;
+	pthread_mutex_unlock(&win32_lock);
+	return 0;
+}
+
+API LONG UnregisterApplicationRestart(void)
+{
+	pthread_mutex_lock(&win32_lock);
+	restart_registered = FALSE;
+	restart_command_line[0] = 0;
+	restart_flags = 0;
+	pthread_mutex_unlock(&win32_lock);
+	return 0;
 }

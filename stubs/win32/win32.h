@@ -48,10 +48,12 @@ typedef void *HANDLE;
 #define ERROR_NO_MORE_ITEMS 259
 #define ERROR_DIRECTORY 267
 #define ERROR_MR_MID_NOT_FOUND 317
+#define ERROR_KEY_DELETED 1018
 #define ERROR_REQUEST_ABORTED 1235
 #define ERROR_INVALID_TRANSACTION 6700
 #define ERROR_TRANSACTION_NOT_ACTIVE 6701
 #define ERROR_TRANSACTION_REQUEST_NOT_VALID 6702
+#define ERROR_TRANSACTION_NOT_REQUESTED 6703
 #define ERROR_TRANSACTION_ALREADY_ABORTED 6704
 #define ERROR_TRANSACTION_ALREADY_COMMITTED 6705
 #define ERROR_TRANSACTION_NOT_FOUND 6715
@@ -83,6 +85,13 @@ extern pthread_cond_t win32_changed;
 
 /* The handle table shared by every kind of object that CloseHandle or RegCloseKey closes. */
 enum handle_kind { HANDLE_FREE, HANDLE_REGISTRY_KEY, HANDLE_TRANSACTION, HANDLE_TRANSACTION_MANAGER, HANDLE_RESOURCE_MANAGER, HANDLE_ENLISTMENT };
+/* Transactions (ktmw32.c), as the registry and the transacted file calls use them: acquire takes
+   a reference that release gives back; the others expect the lock held. */
+void *transaction_acquire(HANDLE handle);
+void transaction_release(void *transaction);
+BOOL transaction_is_active(void *transaction);
+void transaction_record(void *transaction, void (*undo)(void *), void (*forget)(void *), void *data);
+
 HANDLE handle_new(enum handle_kind kind, void *object, void (*release)(void *));
 void *handle_get(HANDLE handle, enum handle_kind kind);
 BOOL handle_close(HANDLE handle, enum handle_kind kind);
