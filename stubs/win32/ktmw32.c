@@ -785,14 +785,14 @@ static BOOL answer(HANDLE handle, const int64_t *clock, DWORD type)
 		result = enlistment->transaction->outcome == OUTCOME_ABORTED ? TRUE : fail(ERROR_TRANSACTION_NOT_REQUESTED);
 	else if (result && enlistment->awaited != type)
 		result = fail(ERROR_TRANSACTION_NOT_REQUESTED);
-	else if (result)
+	if (result && clock && *clock > enlistment->manager->manager->clock)
+		enlistment->manager->manager->clock = *clock;
+	if (result && type != NOTIFY_ROLLBACK)
 	{
 		enlistment->awaited = 0;
 		enlistment->transaction->pending--;
 		advance(enlistment->transaction);
 	}
-	if (result && clock && *clock > enlistment->manager->manager->clock)
-		enlistment->manager->manager->clock = *clock;
 	pthread_mutex_unlock(&win32_lock);
 	return result;
 }
