@@ -10,6 +10,8 @@ using Binary = System.Int32;
 
 namespace Privivio.IO
 {
+	using NativeMemory = Privivio.Platform.NativeMemory;
+
 	public static partial class FileSystem
 	{
 		[DebuggerStepThrough]

@@ -84,13 +84,22 @@ extern pthread_mutex_t win32_lock;
 extern pthread_cond_t win32_changed;
 
 /* The handle table shared by every kind of object that CloseHandle or RegCloseKey closes. */
-enum handle_kind { HANDLE_FREE, HANDLE_REGISTRY_KEY, HANDLE_TRANSACTION, HANDLE_TRANSACTION_MANAGER, HANDLE_RESOURCE_MANAGER, HANDLE_ENLISTMENT };
+enum handle_kind { HANDLE_FREE, HANDLE_REGISTRY_KEY, HANDLE_TRANSACTION, HANDLE_TRANSACTION_MANAGER, HANDLE_RESOURCE_MANAGER, HANDLE_ENLISTMENT,
+	HANDLE_FILE_SEARCH, HANDLE_VOLUME_SEARCH, HANDLE_MOUNT_POINT_SEARCH };
 /* Transactions (ktmw32.c), as the registry and the transacted file calls use them: acquire takes
    a reference that release gives back; the others expect the lock held. */
 void *transaction_acquire(HANDLE handle);
 void transaction_release(void *transaction);
 BOOL transaction_is_active(void *transaction);
 void transaction_record(void *transaction, void (*undo)(void *), void (*forget)(void *), void *data);
+/* For the FSCTL listings: the transaction's id (16 bytes) and TxF state (1 active, 2 prepared,
+   3 not active), the active transactions in turn, one found by id, and its undo records of one
+   kind from the newest on. */
+void transaction_id(void *transaction, void *id);
+int transaction_state(void *transaction);
+void *transaction_next(void *transaction);
+void *transaction_find(const void *id);
+void *transaction_undo_data(void *transaction, void **cursor, void (*undo)(void *));
 
 HANDLE handle_new(enum handle_kind kind, void *object, void (*release)(void *));
 void *handle_get(HANDLE handle, enum handle_kind kind);
