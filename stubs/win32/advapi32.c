@@ -16,7 +16,6 @@
 #define KEY_ALL 0x000F003F
 #define REG_CREATED_NEW_KEY 1
 #define REG_OPENED_EXISTING_KEY 2
-#define ERROR_UNSUPPORTED_TYPE 1630
 
 struct value
 {

@@ -122,7 +122,6 @@ static const struct { LONG code; const char *text; } messages[] =
 	{ ERROR_NOT_SAME_DEVICE, "The file cannot move to another device." },
 	{ ERROR_NO_MORE_FILES, "No more files match." },
 	{ ERROR_SHARING_VIOLATION, "The file is in use." },
-	{ ERROR_NOT_SUPPORTED, "The request is not supported." },
 	{ ERROR_BAD_NETPATH, "The machine cannot be reached." },
 	{ ERROR_FILE_EXISTS, "The file already exists." },
 	{ ERROR_INVALID_PARAMETER, "A parameter is not valid." },
@@ -138,6 +137,7 @@ static const struct { LONG code; const char *text; } messages[] =
 	{ ERROR_MR_MID_NOT_FOUND, "No message is known for the code." },
 	{ ERROR_KEY_DELETED, "The registry key has been deleted." },
 	{ ERROR_REQUEST_ABORTED, "The request was cancelled." },
+	{ ERROR_UNSUPPORTED_TYPE, "The value has a type that was not asked for." },
 	{ ERROR_INVALID_TRANSACTION, "The transaction handle is not valid." },
 	{ ERROR_TRANSACTION_NOT_ACTIVE, "The transaction is not active." },
 	{ ERROR_TRANSACTION_REQUEST_NOT_VALID, "The request does not fit the transaction's state." },
@@ -268,7 +268,7 @@ static BOOL restart_registered;
 API LONG RegisterApplicationRestart(const WCHAR *commandLine, DWORD flags)
 {
 	size_t length = commandLine ? u16len(commandLine) : 0;
-	if (length > RESTART_MAX_CMD_LINE || flags > 0xF)
+	if (length > RESTART_MAX_CMD_LINE)
 		return E_INVALIDARG;
 	pthread_mutex_lock(&win32_lock);
 	memcpy(restart_command_line, commandLine ? commandLine : (const WCHAR *)u"", (length + 1) * sizeof(WCHAR));

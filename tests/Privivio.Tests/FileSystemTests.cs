@@ -8,11 +8,12 @@ using Xunit;
 
 namespace Privivio.Tests
 {
-	public sealed class FileSystemTests : IDisposable
+	/// <summary>A folder of its own for each test, removed after it.</summary>
+	public abstract class FolderTests : IDisposable
 	{
-		private readonly string _root = Path.Combine(Path.GetTempPath(), "privivio-" + Guid.NewGuid().ToString("N"));
+		protected readonly string _root = Path.Combine(Path.GetTempPath(), "privivio-" + Guid.NewGuid().ToString("N"));
 
-		public FileSystemTests()
+		protected FolderTests()
 		{
 			Directory.CreateDirectory(_root);
 		}
@@ -26,11 +27,14 @@ namespace Privivio.Tests
 			Directory.Delete(_root, true);
 		}
 
-		private string At(string name)
+		protected string At(string name)
 		{
 			return Path.Combine(_root, name);
 		}
+	}
 
+	public sealed class FileSystemTests : FolderTests
+	{
 		private static void Write(string path, string text)
 		{
 			using (TransactedFileStream stream = FileSystem.CreateFile(path, FileMode.Create))

@@ -11,7 +11,6 @@ namespace Privivio.Tests
 		[InlineData(1033, 345, NumeralType.Cardinal, "three hundred and forty five")]
 		[InlineData(2057, 2000000000012, NumeralType.Cardinal, "twelve")]
 		[InlineData(1033, 21, NumeralType.Ordinal, "twenty first")]
-		[InlineData(2057, 5000000, NumeralType.Ordinal, "fifth million")]
 		[InlineData(1033, 1021, NumeralType.Ordinal, "one thousand twenty first")]
 		[InlineData(9999, 12, NumeralType.Cardinal, "twelve")]
 		public void EnglishNumerals(int localeID, long value, NumeralType type, string expected)

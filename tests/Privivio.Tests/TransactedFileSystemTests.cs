@@ -10,29 +10,8 @@ namespace Privivio.Tests
 {
 	using NativeException = Privivio.NativeException;
 
-	public sealed class TransactedFileSystemTests : IDisposable
+	public sealed class TransactedFileSystemTests : FolderTests
 	{
-		private readonly string _root = Path.Combine(Path.GetTempPath(), "privivio-" + Guid.NewGuid().ToString("N"));
-
-		public TransactedFileSystemTests()
-		{
-			Directory.CreateDirectory(_root);
-		}
-
-		public void Dispose()
-		{
-			foreach (string file in Directory.GetFiles(_root, "*", SearchOption.AllDirectories))
-			{
-				File.SetAttributes(file, FileAttributes.Normal);
-			}
-			Directory.Delete(_root, true);
-		}
-
-		private string At(string name)
-		{
-			return Path.Combine(_root, name);
-		}
-
 		private static string Read(Stream stream)
 		{
 			using (StreamReader reader = new StreamReader(stream))
