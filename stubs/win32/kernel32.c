@@ -96,7 +96,7 @@ int win32_error_from_errno(int error)
 	{
 	case ENOENT: return ERROR_FILE_NOT_FOUND;
 	case ENOTDIR: return ERROR_PATH_NOT_FOUND;
-	case EACCES: case EPERM: case EROFS: return ERROR_ACCESS_DENIED;
+	case EACCES: case EPERM: case EROFS: case EISDIR: return ERROR_ACCESS_DENIED;
 	case EBADF: return ERROR_INVALID_HANDLE;
 	case ENOMEM: return ERROR_NOT_ENOUGH_MEMORY;
 	case EXDEV: return ERROR_NOT_SAME_DEVICE;
@@ -104,7 +104,6 @@ int win32_error_from_errno(int error)
 	case EEXIST: return ERROR_ALREADY_EXISTS;
 	case ENAMETOOLONG: return ERROR_INVALID_NAME;
 	case ENOTEMPTY: return ERROR_DIR_NOT_EMPTY;
-	case EISDIR: return ERROR_ACCESS_DENIED;
 	default: return ERROR_INVALID_PARAMETER;
 	}
 }
@@ -263,7 +262,6 @@ API DWORD SetErrorMode(DWORD mode)
 #define RESTART_MAX_CMD_LINE 1024
 static WCHAR restart_command_line[RESTART_MAX_CMD_LINE + 1];
 static DWORD restart_flags;
-static BOOL restart_registered;
 
 API LONG RegisterApplicationRestart(const WCHAR *commandLine, DWORD flags)
 {
@@ -273,7 +271,6 @@ API LONG RegisterApplicationRestart(const WCHAR *commandLine, DWORD flags)
 	pthread_mutex_lock(&win32_lock);
 	memcpy(restart_command_line, commandLine ? commandLine : (const WCHAR *)u"", (length + 1) * sizeof(WCHAR));
 	restart_flags = flags;
-	restart_registered = TRUE;
 	pthread_mutex_unlock(&win32_lock);
 	return 0;
 }
@@ -281,7 +278,6 @@ API LONG RegisterApplicationRestart(const WCHAR *commandLine, DWORD flags)
 API LONG UnregisterApplicationRestart(void)
 {
 	pthread_mutex_lock(&win32_lock);
-	restart_registered = FALSE;
 	restart_command_line[0] = 0;
 	restart_flags = 0;
 	pthread_mutex_unlock(&win32_lock);
