@@ -152,8 +152,8 @@ namespace Privivio
 			if (count == 0)
 				buffer.AppendFormat(
 					_cultureInfo,
-					"Не указаны безымянные аргументы. Ожидаетеся не менее {0} {1} ({2}",
-					NumeralNameFromValue(limit, WordGender.Masculine, WordForms.Unused2), ArgumentInstanceForms[WordFormIndexFromNumeral(limit, WordGender.Masculine, WordForms.Unused2)],
+					"Не указаны безымянные аргументы. Ожидается не менее {0} {1} ({2}",
+					NumeralNameFromValue(limit, WordGender.Masculine, WordForms.Unused2), UnnamedArgumentForms[WordFormIndexFromNumeral(limit, WordGender.Masculine, WordForms.Unused2)],
 					arguments[0]
 					);
 			else
@@ -179,13 +179,13 @@ namespace Privivio
 			if (limit == 0)
 				return string.Format(
 					_cultureInfo,
-					"Указано {0} {1}. Безымянные аргументы не ожидались.",
+					(count == 1) ? "Указан {0} {1}. Безымянные аргументы не ожидались." : "Указано {0} {1}. Безымянные аргументы не ожидались.",
 					NumeralNameFromValue(count, WordGender.Masculine, WordForms.Unused1), UnnamedArgumentForms[WordFormIndexFromNumeral(count, WordGender.Masculine, WordForms.Unused1)]
 						);
 			else
 				return string.Format(
 					_cultureInfo,
-					"Указано {0} {1}. Ожидается не более {2} {3}.",
+					(count == 1) ? "Указан {0} {1}. Ожидается не более {2} {3}." : "Указано {0} {1}. Ожидается не более {2} {3}.",
 					NumeralNameFromValue(count, WordGender.Masculine, WordForms.Unused1), UnnamedArgumentForms[WordFormIndexFromNumeral(count, WordGender.Masculine, WordForms.Unused1)],
 					NumeralNameFromValue(limit, WordGender.Masculine, WordForms.Unused2), UnnamedArgumentForms[WordFormIndexFromNumeral(limit, WordGender.Masculine, WordForms.Unused2)]
 						);
@@ -198,7 +198,7 @@ namespace Privivio
 			// parameters; parameterNames must not be empty.
 			buffer.AppendFormat(
 				_cultureInfo,
-				(parameterNames.Length == 1) ? "У аргумента '{0}' отсутсвует параметр '{1}'" : "У аргумента '{0}' отсутсвуют параметры '{1}'",
+				(parameterNames.Length == 1) ? "У аргумента '{0}' отсутствует параметр '{1}'" : "У аргумента '{0}' отсутствуют параметры '{1}'",
 				argumentName,
 				parameterNames[0]
 				);

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Reflection;
 
 namespace Privivio
 {
@@ -14,7 +15,7 @@ namespace Privivio
 		public static string ApplicationFile
 		{
 			[DebuggerStepThrough]
-			get { return Environment.ProcessPath; }
+			get { return Assembly.GetEntryAssembly().Location; }
 		}
 	}
 }

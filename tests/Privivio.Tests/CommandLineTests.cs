@@ -85,13 +85,14 @@ namespace Privivio.Tests
 		[InlineData(2057, 1, new[] { "-req", "-n", "1", "-n", "2", "-n", "3", "-n", "4", "a" }, "Argument 'n' was specified four times. At most three argument instances expected.")]
 		[InlineData(2057, 1, new[] { "-req" }, "No unnamed argument was specified. At least one unnamed argument was expected (input, output).")]
 		[InlineData(1049, 1, new[] { "-req", "-zzz" }, "Аргумент 'zzz' не определён.")]
-		[InlineData(1049, 1, new[] { "-req", "-n" }, "У аргумента 'n' отсутсвует параметр 'value'.")]
+		[InlineData(1049, 1, new[] { "-req", "-n" }, "У аргумента 'n' отсутствует параметр 'value'.")]
 		[InlineData(1049, 1, new[] { "-req", "-n", "abc" }, "Параметр 'value' аргумента 'n' должен быть целым числом от -2147483648 до 2147483647")]
 		[InlineData(1049, 1, new[] { "a" }, "Аргумент 'req' не указан. Ожидается не менее одного вхождения аргумента.")]
 		[InlineData(1049, 1, new[] { "-req", "-x", "-x", "a" }, "Аргумент 'x' был указан два раза. Ожидается не более одного вхождения аргумента.")]
 		[InlineData(1049, 1, new[] { "-req", "-n", "1", "-n", "2", "-n", "3", "-n", "4", "-n", "5", "a" }, "Аргумент 'n' был указан пять раз. Ожидается не более трёх вхождений аргумента.")]
 		[InlineData(1049, 2, new[] { "-req", "a" }, "Указан один безымянный аргумент. Ожидается не менее двух безымянных аргументов (input, output).")]
 		[InlineData(1049, 1, new[] { "-req", "a", "b", "c" }, "Указано три безымянных аргумента. Ожидается не более двух безымянных аргументов.")]
+		[InlineData(1049, 2, new[] { "-req" }, "Не указаны безымянные аргументы. Ожидается не менее двух безымянных аргументов (input, output).")]
 		public void WrongCommandLinePrintsMessageAndHelp(int localeID, int minUnnamed, string[] args, string message)
 		{
 			bool result;
@@ -104,13 +105,25 @@ namespace Privivio.Tests
 		}
 
 		[Fact]
+		public void RussianMessagesAgreeWithTheirCount()
+		{
+			bool result;
+			CommandLine commandLine = new CommandLine(1049, new[] { "-size" }, 0);
+			commandLine.AddNamed("size", null, false, new CommandLineParameterDescriptor("w", typeof(int)), new CommandLineParameterDescriptor("h", typeof(int)));
+			Assert.Contains("У аргумента 'size' отсутствуют параметры 'w', 'h'.", Capture(commandLine.Parse, out result));
+
+			commandLine = new CommandLine(1049, new[] { "a" }, 0);
+			Assert.Contains("Указан один безымянный аргумент. Безымянные аргументы не ожидались.", Capture(commandLine.Parse, out result));
+		}
+
+		[Fact]
 		public void PrintHelpInfoShowsSynopsisAndParameters()
 		{
 			bool result;
 			string output = Capture(() => { Create(1033, 1).PrintHelpInfo(); return true; }, out result);
 			string[] lines = output.Split('\n');
 
-			Assert.Contains("Usage: " + Path.GetFileName(Environment.ProcessPath) + " [-v] [-color] -req [-n value] [-x] input [output]", output);
+			Assert.Contains("Usage: testhost.dll [-v] [-color] -req [-n value] [-x] input [output]", output);
 			Assert.Contains("    -v               Verbose output.", lines);
 			Assert.Contains("    -n value         A count.", lines);
 			Assert.Contains("    input            The input file.", lines);

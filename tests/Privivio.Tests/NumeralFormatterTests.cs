@@ -37,6 +37,7 @@ namespace Privivio.Tests
 		[InlineData(2000, NumeralType.Ordinal, WordGender.Masculine, WordForms.RU_SubjectiveCase, false, "двухтысячный")]
 		[InlineData(1000, NumeralType.Ordinal, WordGender.Feminine, WordForms.RU_SubjectiveCase, false, "тысячная")]
 		[InlineData(1005000000, NumeralType.Ordinal, WordGender.Masculine, WordForms.RU_SubjectiveCase, false, "один миллиард пятимиллионный")]
+		[InlineData(190000, NumeralType.Ordinal, WordGender.Masculine, WordForms.RU_SubjectiveCase, false, "стодевяностотысячный")]
 		[InlineData(100000, NumeralType.Ordinal, WordGender.Masculine, WordForms.RU_Plural_InstrumentalCase, false, "стотысячными")]
 		[InlineData(300, NumeralType.Ordinal, WordGender.Masculine, WordForms.RU_SubjectiveCase, false, "трёхсотый")]
 		public void RussianNumerals(long value, NumeralType type, WordGender gender, WordForms form, bool suppress, string expected)
@@ -54,6 +55,8 @@ namespace Privivio.Tests
 		[InlineData(1049, 1, WordForms.RU_GenitiveCase, WordForms.RU_GenitiveCase)]
 		[InlineData(1049, 2, WordForms.RU_GenitiveCase, WordForms.RU_Plural_GenitiveCase)]
 		[InlineData(1049, 2, WordForms.RU_Animate_AccusativeCase, WordForms.RU_Plural_AccusativeCase)]
+		[InlineData(1049, 22, WordForms.RU_Animate_AccusativeCase, WordForms.RU_GenitiveCase)]
+		[InlineData(1049, 2000, WordForms.RU_InstrumentalCase, WordForms.RU_Plural_GenitiveCase)]
 		public void NounFormFromNumeral(int localeID, long value, WordForms form, WordForms expected)
 		{
 			Assert.Equal(expected, NumeralFormatter.Create(localeID).NounFormFromNumeral(value, NumeralType.Cardinal, WordGender.Masculine, form));

@@ -272,10 +272,10 @@ namespace Privivio.Text
 				{
 					AddCardinalGroup(countWords, group, WordGender.Neuter, Genitive, false);
 				}
-				// In a compound the genitive "одного" becomes "одно" and "ста" stays "сто".
+				// In a compound the genitive "одного" becomes "одно", "ста" "сто" and "девяноста" "девяносто".
 				for (Int32 i = 0; i < countWords.Count; i++)
 				{
-					countWords[i] = (countWords[i] == "одного") ? "одно" : (countWords[i] == "ста") ? "сто" : countWords[i];
+					countWords[i] = (countWords[i] == "одного") ? "одно" : (countWords[i] == "ста") ? "сто" : (countWords[i] == "девяноста") ? "девяносто" : countWords[i];
 				}
 				ordinal = String.Concat(countWords) + _ordinalGroups[lowestGroup];
 			}
@@ -349,7 +349,9 @@ namespace Privivio.Text
 		/// <summary>
 		/// In the nominative and the inanimate accusative 1, 21, 101 … take the singular of that
 		/// case, 2 to 4 (not 12 to 14) the genitive singular and the rest the genitive plural. In
-		/// the other cases 1, 21 … take the singular of that case and the rest its plural. After an
+		/// the other cases 1, 21 … take the singular of that case and the rest its plural. The
+		/// animate accusative reads a compound ending in 2 to 4 as the nominative does. After a
+		/// round thousand, million or billion the noun is always in the genitive plural. After an
 		/// ordinal the noun takes the ordinal's own case and number.
 		/// </summary>
 		public override WordForms NounFormFromNumeral(Int64 numeralValue, NumeralType numeralType, WordGender numeralGender, WordForms numeralForm)
@@ -362,15 +364,20 @@ namespace Privivio.Text
 			Int64 lastTwo = Math.Abs(numeralValue % 100);
 			Int64 last = lastTwo % 10;
 			Boolean isSingular = last == 1 && lastTwo != 11;
+			Boolean isFew = last >= 2 && last <= 4 && (lastTwo < 12 || lastTwo > 14);
 			Boolean isDirect = caseForm == WordForms.RU_SubjectiveCase
-				|| (caseForm == WordForms.RU_AccusativeCase && (numeralForm & WordForms.Unused5) == 0);
+				|| (caseForm == WordForms.RU_AccusativeCase && ((numeralForm & WordForms.Unused5) == 0 || (isFew && Math.Abs(numeralValue % 1000) != last)));
+			if (numeralValue != 0 && numeralValue % 1000 == 0)
+			{
+				return WordForms.RU_Plural_GenitiveCase;
+			}
 			if (isSingular)
 			{
 				return caseForm;
 			}
 			if (isDirect)
 			{
-				return (last >= 2 && last <= 4 && (lastTwo < 12 || lastTwo > 14)) ? WordForms.RU_GenitiveCase : WordForms.RU_Plural_GenitiveCase;
+				return isFew ? WordForms.RU_GenitiveCase : WordForms.RU_Plural_GenitiveCase;
 			}
 			return WordForms.Unused5 | caseForm;
 		}
