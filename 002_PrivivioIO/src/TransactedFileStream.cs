@@ -13,8 +13,10 @@ namespace Privivio.IO
 		private readonly string _path;
 		private readonly bool _isTransacted;
 
+		/// <param name="isAsync">Whether the caller asked for asynchronous access; the stream opens as the
+		/// handle really is, since .NET on Linux sees a handle that it did not open as synchronous.</param>
 		internal TransactedFileStream(string path, SafeFileHandle handle, FileAccess access, int bufferSize, bool isAsync, bool isTransacted)
-			: base(handle, access, bufferSize, isAsync)
+			: base(handle, access, bufferSize, handle.IsAsync)
 		{
 			_path = path;
 			_isTransacted = isTransacted;

@@ -28,6 +28,7 @@
 #define FILE_ATTRIBUTE_NORMAL 0x80
 #define FILE_ATTRIBUTE_REPARSE_POINT 0x400
 #define FILE_FLAG_BACKUP_SEMANTICS 0x02000000
+#define FILE_FLAG_DELETE_ON_CLOSE 0x04000000
 #define COPY_FILE_FAIL_IF_EXISTS 0x1
 #define MOVEFILE_REPLACE_EXISTING 0x1
 #define MOVEFILE_COPY_ALLOWED 0x2
@@ -108,7 +109,7 @@ static BOOL fill_attributes(const char *path, struct attribute_data *data)
 	data->creation = filetime(born.tv_sec, born.tv_nsec);
 	data->access = filetime(status.stx_atime.tv_sec, status.stx_atime.tv_nsec);
 	data->write = filetime(status.stx_mtime.tv_sec, status.stx_mtime.tv_nsec);
-	uint64_t size = S_ISDIR(status.stx_mode) ? 0 : status.stx_size;
+	uint64_t size = S_ISDIR(status.stx_mode) || S_ISLNK(status.stx_mode) ? 0 : status.stx_size;
 	data->sizeHigh = (DWORD)(size >> 32);
 	data->sizeLow = (DWORD)size;
 	return TRUE;
@@ -199,14 +200,33 @@ static void undo_file(void *data)
 	forget_file(data);
 }
 
+/* The full path, with "." and ".." taken away by name, as GetFullPathName does. */
 static char *absolute(const char *path)
 {
-	if (path[0] == '/')
-		return strdup(path);
-	char *directory = getcwd(NULL, 0);
-	char *result = malloc(strlen(directory) + strlen(path) + 2);
+	char *directory = path[0] == '/' ? strdup("") : getcwd(NULL, 0);
+	char *result = malloc(strlen(directory) + strlen(path) + 3);
 	sprintf(result, "%s/%s", directory, path);
 	free(directory);
+	char *out = result;
+	for (char *in = result; *in; )
+	{
+		while (*in == '/')
+			in++;
+		size_t size = strcspn(in, "/");
+		if (size == 2 && in[0] == '.' && in[1] == '.')
+			while (out > result && *--out != '/')
+				;
+		else if (size > 0 && !(size == 1 && in[0] == '.'))
+		{
+			*out++ = '/';
+			memmove(out, in, size);
+			out += size;
+		}
+		in += size;
+	}
+	if (out == result)
+		*out++ = '/';
+	*out = 0;
 	return result;
 }
 
@@ -435,11 +455,13 @@ static HANDLE create_file(const WCHAR *path, DWORD access, DWORD disposition, DW
 	}
 	if (exists && disposition == 1)
 		errno = ERROR_FILE_EXISTS;
+	else if (exists && writes && (status.st_mode & S_IWUSR) == 0)
+		errno = ERROR_ACCESS_DENIED;
 	else if (!exists && disposition == 5)
 		errno = ERROR_FILE_NOT_FOUND;
 	else
 	{
-		if (transaction && exists && (writes || (creation[disposition] & O_TRUNC)))
+		if (transaction && exists && (writes || (creation[disposition] & O_TRUNC) || (flags & FILE_FLAG_DELETE_ON_CLOSE)))
 			record(transaction, CHANGED_FILE, name, NULL);
 		int file = open(name, mode | creation[disposition] | O_CLOEXEC, (flags & FILE_ATTRIBUTE_READONLY) ? 0444 : 0666);
 		if (file < 0)
@@ -450,6 +472,9 @@ static HANDLE create_file(const WCHAR *path, DWORD access, DWORD disposition, DW
 				record(transaction, CREATED_FILE, name, NULL);
 			if (disposition == 6)
 				lseek(file, 0, SEEK_END);
+			/* .NET closes the descriptor itself: the name goes now, the data when it closes. */
+			if (flags & FILE_FLAG_DELETE_ON_CLOSE)
+				unlink(name);
 			if (transaction)
 				remember_file(file, transaction, name);
 			result = (HANDLE)(intptr_t)file;
@@ -551,10 +576,10 @@ static BOOL copy_file(const char *from, const char *to, progress_routine routine
 	}
 	struct stat existing;
 	BOOL exists = stat(to, &existing) == 0;
-	if (exists && failIfExists)
+	if (exists && (failIfExists || (existing.st_mode & S_IWUSR) == 0))
 	{
 		close(source);
-		return fail(ERROR_FILE_EXISTS);
+		return fail(failIfExists ? ERROR_FILE_EXISTS : ERROR_ACCESS_DENIED);
 	}
 	record(transaction, exists ? CHANGED_FILE : CREATED_FILE, to, NULL);
 	int target = open(to, O_WRONLY | O_CREAT | O_TRUNC | O_CLOEXEC, 0600);
@@ -1114,22 +1139,26 @@ API BOOL GetVolumeInformationW(const WCHAR *rootPath, WCHAR *volumeName, DWORD v
 	return result;
 }
 
-/* The mount point under which the path lies, the longest one that holds it. */
+/* The mount point under which a full path lies, the longest one that holds it. */
+static const char *mount_point_of(const struct mount *mounts, size_t count, const char *name)
+{
+	const char *best = "/";
+	for (size_t i = 0; i < count; i++)
+	{
+		size_t size = strlen(mounts[i].point);
+		if (strncmp(name, mounts[i].point, size) == 0 && (name[size] == 0 || name[size] == '/') && size > strlen(best))
+			best = mounts[i].point;
+	}
+	return best;
+}
+
 API BOOL GetVolumePathNameW(const WCHAR *path, WCHAR *buffer, DWORD length)
 {
 	struct mount *mounts;
 	size_t count = read_mounts(&mounts);
 	char *relative = utf8_from_utf16(path), *name = absolute(relative);
-	const char *best = NULL;
-	for (size_t i = 0; i < count; i++)
-	{
-		size_t size = strlen(mounts[i].point);
-		BOOL holds = strcmp(mounts[i].point, "/") == 0 || (strncmp(name, mounts[i].point, size) == 0 && (name[size] == 0 || name[size] == '/'));
-		if (holds && (best == NULL || size >= strlen(best)))
-			best = mounts[i].point;
-	}
 	char result[4096];
-	with_slash(best ? best : "/", result);
+	with_slash(mount_point_of(mounts, count, name), result);
 	BOOL copied = copy_string(result, buffer, length);
 	free(relative);
 	free(name);
@@ -1265,7 +1294,8 @@ static BOOL list_transactions(dev_t device, uint8_t *out, DWORD outSize, DWORD *
 }
 
 /* TXFS_LIST_TRANSACTION_LOCKED_FILES: the transaction's id comes in; a 40-byte header goes
-   out, then entries of 40 bytes and a name, each naming the offset of the next. */
+   out, then entries of 40 bytes and a name from the volume's root, each naming the offset of
+   the next. */
 static BOOL list_locked_files(dev_t device, const uint8_t *in, DWORD inSize, uint8_t *out, DWORD outSize, DWORD *returned)
 {
 	if (in == NULL || inSize < 16 || outSize < 40)
@@ -1299,9 +1329,16 @@ static BOOL list_locked_files(dev_t device, const uint8_t *in, DWORD inSize, uin
 				files[i].flags |= NAME_FLAG_DELETED;
 		}
 	}
+	struct mount *mounts;
+	size_t mount_count = read_mounts(&mounts);
 	uint64_t needed = 40;
 	for (size_t i = 0; i < count; i++)
+	{
+		files[i].path += strlen(mount_point_of(mounts, mount_count, files[i].path));
+		files[i].path += files[i].path[0] == '/';
 		needed += (40 + (strlen(files[i].path) + 1) * 2 + 7) & ~(uint64_t)7;
+	}
+	free_mounts(mounts, mount_count);
 	uint64_t number = count, first = count ? 40 : 0;
 	memcpy(out + 16, &number, 8);
 	memcpy(out + 24, &needed, 8);
@@ -1325,9 +1362,47 @@ static BOOL list_locked_files(dev_t device, const uint8_t *in, DWORD inSize, uin
 	return result;
 }
 
+/* The commits of transactions that changed a volume, without and with enlistments. */
+struct volume_commits
+{
+	dev_t device;
+	int64_t one_phase, two_phase;
+	uint64_t counted;	/* the last commit counted here */
+};
+static struct volume_commits *volume_commits;
+static size_t volume_commit_count;
+
+static struct volume_commits *commits_of(dev_t device)
+{
+	for (size_t i = 0; i < volume_commit_count; i++)
+		if (volume_commits[i].device == device)
+			return &volume_commits[i];
+	volume_commits = realloc(volume_commits, ++volume_commit_count * sizeof *volume_commits);
+	volume_commits[volume_commit_count - 1] = (struct volume_commits){ device, 0, 0, 0 };
+	return &volume_commits[volume_commit_count - 1];
+}
+
+void files_committed(void *transaction, BOOL enlisted)
+{
+	static uint64_t commit;
+	void *cursor = NULL;
+	struct file_undo *undo;
+	commit++;
+	while ((undo = transaction_undo_data(transaction, &cursor, undo_file)) != NULL)
+	{
+		struct volume_commits *commits = commits_of(undo->device);
+		if (undo->change == MINIVERSION || commits->counted == commit)
+			continue;
+		commits->counted = commit;
+		*(enlisted ? &commits->two_phase : &commits->one_phase) += 1;
+	}
+}
+
 /* TXFS_QUERY_RM_INFORMATION, in the layout of Privivio's TxfResourceManagerEntryData (176
-   bytes), then the log path. The stand-in's resource manager logs in memory; its figures count
-   the volume's active transactions and its log path is the volume's root with "$TxfLog". */
+   bytes), then the log path. The stand-in's resource manager logs in memory: it counts the
+   volume's live transactions, its commits and the age of its oldest live transaction (in
+   milliseconds); the log's own figures stay 0, and its log path is the volume's root with
+   "$TxfLog". */
 static BOOL query_resource_manager(int descriptor, dev_t device, uint8_t *out, DWORD outSize, DWORD *returned)
 {
 	char root[4096], path[4096];
@@ -1350,15 +1425,25 @@ static BOOL query_resource_manager(int descriptor, dev_t device, uint8_t *out, D
 	if (outSize < needed)
 		return fail(ERROR_MORE_DATA);
 	memset(out + 4, 0, 172);
-	int64_t transactions = 0;
+	int64_t transactions = 0, oldest = 0;
 	for (void *transaction = transaction_next(NULL); transaction; transaction = transaction_next(transaction))
-		transactions += on_device(transaction, device);
+	{
+		if (!on_device(transaction, device))
+			continue;
+		transactions++;
+		if (transaction_age(transaction) > oldest)
+			oldest = transaction_age(transaction);
+	}
+	struct volume_commits *commits = commits_of(device);
 	uint32_t state = 2, offset = 176;
 	uint16_t mode = 1;
 	uint32_t major = major(device), minor = minor(device);
 	memcpy(out + 72, &mode, 2);
 	memcpy(out + 76, &state, 4);
 	memcpy(out + 112, &transactions, 8);
+	memcpy(out + 120, &commits->one_phase, 8);
+	memcpy(out + 128, &commits->two_phase, 8);
+	memcpy(out + 144, &oldest, 8);
 	memcpy(out + 152, &major, 4);
 	memcpy(out + 156, &minor, 4);
 	memcpy(out + 168, &offset, 4);

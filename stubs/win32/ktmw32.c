@@ -66,6 +66,7 @@ struct transaction
 	WCHAR description[256];
 	DWORD timeout;
 	struct timespec created;
+	struct timespec started;	/* when the timeout began to count */
 	DWORD outcome;
 	int phase;		/* 0 active; 1 pre-prepare, 2 prepare, 3 commit while committing */
 	int target;		/* the last phase that runs without a further request */
@@ -151,6 +152,11 @@ static void notify(struct enlistment *enlistment, DWORD type)
 static void end_transaction(struct transaction *transaction, DWORD outcome)
 {
 	struct undo_record *record = transaction->undo;
+	BOOL enlisted = FALSE;
+	for (struct enlistment *enlistment = enlistments; enlistment; enlistment = enlistment->next)
+		enlisted |= enlistment->transaction == transaction;
+	if (outcome == OUTCOME_COMMITTED)
+		files_committed(transaction, enlisted);
 	transaction->undo = NULL;
 	while (record)
 	{
@@ -211,15 +217,77 @@ static void advance(struct transaction *transaction)
 	}
 }
 
-static BOOL timed_out(struct transaction *transaction)
+static int64_t milliseconds_since(const struct timespec *time)
 {
 	struct timespec now;
 	clock_gettime(CLOCK_MONOTONIC, &now);
-	int64_t elapsed = (now.tv_sec - transaction->created.tv_sec) * 1000 + (now.tv_nsec - transaction->created.tv_nsec) / 1000000;
-	return transaction->timeout != 0 && transaction->outcome == OUTCOME_UNDETERMINED && elapsed >= transaction->timeout;
+	return (now.tv_sec - time->tv_sec) * 1000 + (now.tv_nsec - time->tv_nsec) / 1000000;
 }
 
-/* A transaction past its timeout rolls back the next time that it is used. */
+/* The milliseconds left before a transaction's timeout, or -1 when none counts: no timeout,
+   an outcome, or a commit past its decision. */
+static int64_t time_left(struct transaction *transaction)
+{
+	if (transaction->timeout == 0 || transaction->outcome != OUTCOME_UNDETERMINED || transaction->phase == 3)
+		return -1;
+	int64_t left = transaction->timeout - milliseconds_since(&transaction->started);
+	return left > 0 ? left : 0;
+}
+
+static BOOL timed_out(struct transaction *transaction)
+{
+	return time_left(transaction) == 0;
+}
+
+/* The CLOCK_REALTIME time, which win32_changed waits by, some milliseconds from now. */
+static struct timespec realtime_after(int64_t milliseconds)
+{
+	struct timespec until;
+	clock_gettime(CLOCK_REALTIME, &until);
+	until.tv_sec += milliseconds / 1000;
+	until.tv_nsec += (long)(milliseconds % 1000) * 1000000;
+	if (until.tv_nsec >= 1000000000)
+	{
+		until.tv_sec++;
+		until.tv_nsec -= 1000000000;
+	}
+	return until;
+}
+
+/* Rolls each transaction back when its timeout passes; sleeps until the nearest timeout or a
+   change. One thread, started with the first transaction, watches them all. */
+static void *watch_timeouts(void *unused)
+{
+	(void)unused;
+	pthread_mutex_lock(&win32_lock);
+	for (;;)
+	{
+		int64_t wait = -1;
+		for (struct transaction *transaction = transactions; transaction; transaction = transaction->next)
+		{
+			int64_t left = time_left(transaction);
+			if (left == 0)
+				end_transaction(transaction, OUTCOME_ABORTED);
+			else if (left > 0 && (wait < 0 || left < wait))
+				wait = left;
+		}
+		struct timespec until = realtime_after(wait + 1);
+		if (wait < 0)
+			pthread_cond_wait(&win32_changed, &win32_lock);
+		else
+			pthread_cond_timedwait(&win32_changed, &win32_lock, &until);
+	}
+	return NULL;
+}
+
+static void start_watch(void)
+{
+	pthread_t thread;
+	if (pthread_create(&thread, NULL, watch_timeouts, NULL) == 0)
+		pthread_detach(thread);
+}
+
+/* A transaction whose timeout has passed and that the watch has not yet reached rolls back here. */
 static struct transaction *get_transaction(HANDLE handle)
 {
 	struct transaction *transaction = handle_get(handle, HANDLE_TRANSACTION);
@@ -308,6 +376,11 @@ void transaction_record(void *object, void (*undo)(void *), void (*forget)(void 
 	transaction->undo = record;
 }
 
+int64_t transaction_age(void *object)
+{
+	return milliseconds_since(&((struct transaction *)object)->created);
+}
+
 void transaction_id(void *object, void *id)
 {
 	memcpy(id, &((struct transaction *)object)->id, sizeof(GUID));
@@ -362,9 +435,13 @@ API HANDLE CreateTransaction(void *security, GUID *unitOfWork, DWORD options, in
 		memcpy(transaction->description, description, length * sizeof(WCHAR));
 	transaction->timeout = timeout;
 	clock_gettime(CLOCK_MONOTONIC, &transaction->created);
+	transaction->started = transaction->created;
+	static pthread_once_t watch = PTHREAD_ONCE_INIT;
+	pthread_once(&watch, start_watch);
 	pthread_mutex_lock(&win32_lock);
 	transaction->next = transactions;
 	transactions = transaction;
+	pthread_cond_broadcast(&win32_changed);
 	HANDLE handle = open_transaction(transaction);
 	pthread_mutex_unlock(&win32_lock);
 	return handle;
@@ -429,7 +506,8 @@ API BOOL SetTransactionInformation(HANDLE handle, intptr_t isolationLevel, intpt
 		if (length)
 			memcpy(transaction->description, description, length * sizeof(WCHAR));
 		transaction->timeout = timeout;
-		clock_gettime(CLOCK_MONOTONIC, &transaction->created);
+		clock_gettime(CLOCK_MONOTONIC, &transaction->started);
+		pthread_cond_broadcast(&win32_changed);
 	}
 	pthread_mutex_unlock(&win32_lock);
 	return result;
@@ -664,15 +742,7 @@ API BOOL RecoverResourceManager(HANDLE handle)
 API BOOL GetNotificationResourceManager(HANDLE handle, uint8_t *buffer, DWORD length, DWORD timeout, DWORD *returned)
 {
 	const DWORD size = 24;
-	struct timespec until;
-	clock_gettime(CLOCK_REALTIME, &until);
-	until.tv_sec += timeout / 1000;
-	until.tv_nsec += (long)(timeout % 1000) * 1000000;
-	if (until.tv_nsec >= 1000000000)
-	{
-		until.tv_sec++;
-		until.tv_nsec -= 1000000000;
-	}
+	struct timespec until = realtime_after(timeout);
 	pthread_mutex_lock(&win32_lock);
 	struct resource_manager *manager = handle_get(handle, HANDLE_RESOURCE_MANAGER);
 	BOOL result = manager != NULL;

@@ -96,6 +96,11 @@ void transaction_record(void *transaction, void (*undo)(void *), void (*forget)(
    3 not active), the active transactions in turn, one found by id, and its undo records of one
    kind from the newest on. */
 void transaction_id(void *transaction, void *id);
+/* The milliseconds since the transaction was created. */
+int64_t transaction_age(void *transaction);
+/* files.c: called under the lock as a transaction commits, before its undo records are
+   forgotten, to count the commit on each volume that it changed (enlisted: with enlistments). */
+void files_committed(void *transaction, BOOL enlisted);
 int transaction_state(void *transaction);
 void *transaction_next(void *transaction);
 void *transaction_find(const void *id);

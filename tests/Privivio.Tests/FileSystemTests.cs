@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using Privivio.IO;
 using Xunit;
 
@@ -103,6 +104,23 @@ namespace Privivio.Tests
 		}
 
 		[Fact]
+		public async Task StreamsOpenAsynchronouslyAndDeleteOnClose()
+		{
+			string path = At("async.txt");
+			using (TransactedFileStream stream = FileSystem.CreateFile(path, FileMode.Create, FileAccess.Write, FileShare.None, 4096, FileOptions.Asynchronous))
+			{
+				await stream.WriteAsync(Encoding.UTF8.GetBytes("async"));
+			}
+			using (TransactedFileStream stream = FileSystem.CreateFile(path, FileMode.Open, FileAccess.Read, FileShare.None, 4096, FileOptions.Asynchronous | FileOptions.DeleteOnClose))
+			{
+				byte[] buffer = new byte[5];
+				Assert.Equal(5, await stream.ReadAsync(buffer));
+				Assert.Equal("async", Encoding.UTF8.GetString(buffer));
+			}
+			Assert.False(File.Exists(path));
+		}
+
+		[Fact]
 		public void FilesAreCopiedMovedAndDeleted()
 		{
 			string source = At("source.bin");
@@ -151,6 +169,10 @@ namespace Privivio.Tests
 			FileSystem.SetAttributes(path, FileAttributes.ReadOnly);
 			Assert.True(FileSystem.GetAttributes(path).IsReadOnly);
 			Assert.Equal(5, Assert.Throws<NativeException>(() => FileSystem.DeleteFile(path)).HResult);
+			Assert.Equal(5, Assert.Throws<NativeException>(() => FileSystem.CreateFile(path, FileMode.Open, FileAccess.Write)).HResult);
+			File.WriteAllText(At("other.txt"), "other");
+			Assert.Equal(5, Assert.Throws<NativeException>(() => FileSystem.CopyFile(At("other.txt"), path, 0)).HResult);
+			Assert.Equal("12345", File.ReadAllText(path));
 			FileSystem.SetAttributes(path, FileAttributes.Normal);
 			Assert.Equal(FileAttributes.Normal, FileSystem.GetAttributes(path).Attributes);
 
@@ -172,6 +194,7 @@ namespace Privivio.Tests
 			Assert.Equal("linked", Read(At("hard.txt")));
 			Assert.Equal("linked", Read(At("soft.txt")));
 			Assert.True(FileSystem.GetAttributes(At("soft.txt")).IsReparsePoint);
+			Assert.Equal(0, FileSystem.GetAttributes(At("soft.txt")).Size);
 			Assert.True(FileSystem.GetAttributes(At("softdir")).IsDirectory);
 			Assert.Equal(new[] { "inside.txt" }, FileSystem.FindFiles(At("softdir"), "*").Select(entry => entry.Name));
 			Assert.Throws<NativeException>(() => FileSystem.CreateHardLink(At("folder"), At("harddir")));
@@ -215,6 +238,7 @@ namespace Privivio.Tests
 
 			string rootVolume = FileSystem.GetVolumeGuidPath("/");
 			Assert.Contains("proc/", FileSystem.FindMountPoints(rootVolume).Select(entry => entry.Path));
+			Assert.Equal("/proc/", FileSystem.GetVolumeMountPoint(_root + "/../../proc/self"));
 			Assert.Throws<NativeException>(() => FileSystem.GetVolumeGuidPath(_root));
 		}
 

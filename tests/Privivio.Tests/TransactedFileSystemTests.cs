@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using Privivio.IO;
 using Privivio.Platform;
 using Xunit;
@@ -12,6 +13,43 @@ namespace Privivio.Tests
 
 	public sealed class TransactedFileSystemTests : FolderTests
 	{
+		[Fact]
+		public void CommitsAreCountedWithAndWithoutEnlistments()
+		{
+			TxfResourceManagerEntry before = FileSystem.GetResorceManagerInfo(_root);
+			using (KtmTransaction transaction = new KtmTransaction("one-phase"))
+			{
+				FileSystem.CreateDirectory(transaction, At("one"));
+				transaction.Commit();
+			}
+			Assert.True(FileSystem.GetResorceManagerInfo(_root).OnePCCount > before.OnePCCount);
+
+			using (KtmTransactionManager manager = new KtmTransactionManager(null, null, true))
+			using (KtmResourceManager resourceManager = new KtmResourceManager(manager, Guid.NewGuid(), "resources"))
+			using (KtmTransaction transaction = new KtmTransaction("two-phase"))
+			using (new KtmEnlistment(resourceManager, transaction, null, KtmEnlistmentNotificationType.Rollback, false))
+			{
+				FileSystem.CreateDirectory(transaction, At("two"));
+				transaction.Commit();
+			}
+			Assert.Equal(before.TwoPCCount + 1, FileSystem.GetResorceManagerInfo(_root).TwoPCCount);
+		}
+
+		[Fact]
+		public void TransactionRollsBackWhenItsTimeoutPasses()
+		{
+			string path = @"Software\PrivivioTests\" + Guid.NewGuid().ToString("N");
+			using (KtmTransaction transaction = new KtmTransaction(null, false, 300, "timed"))
+			{
+				FileSystem.CreateDirectory(transaction, At("timed"));
+				Registry.CurrentUserKey.Create(transaction, path, RegistryAccessRights.GenericAll).Dispose();
+				Thread.Sleep(1000);
+				Assert.DoesNotContain(FileSystem.GetTransactions(_root), item => item.ID == transaction.ID);
+				Assert.False(Directory.Exists(At("timed")));
+				Assert.Throws<Privivio.Platform.NativeException>(() => Registry.CurrentUserKey.Open(path, RegistryAccessRights.GenericRead));
+			}
+		}
+
 		private static string Read(Stream stream)
 		{
 			using (StreamReader reader = new StreamReader(stream))
@@ -148,15 +186,19 @@ namespace Privivio.Tests
 				TransactionEntry entry = FileSystem.GetTransactions(_root).Single(item => item.ID == transaction.ID);
 				Assert.Equal(TxfTransactionState.Active, entry.State);
 
+				// Names are given from the volume's root.
+				int fromRoot = FileSystem.GetVolumeMountPoint(_root).Length;
 				TransactionFileEntry[] files = FileSystem.GetTransactionFiles(_root, transaction.ID);
 				Assert.Equal(6, files.Length);
-				TransactionFileEntry gone = files.Single(file => file.Name == At("gone.txt"));
+				TransactionFileEntry gone = files.Single(file => file.Name == At("gone.txt").Substring(fromRoot));
 				Assert.True(gone.IsDeleted && !gone.IsCreated);
-				Assert.True(files.Single(file => file.Name == At("directory-with-a-long-name-4")).IsCreated);
+				Assert.True(files.Single(file => file.Name == At("directory-with-a-long-name-4").Substring(fromRoot)).IsCreated);
 
+				Thread.Sleep(20);
 				TxfResourceManagerEntry information = FileSystem.GetResorceManagerInfo(_root);
 				Assert.Equal(TxfResourceManagerState.Started, information.State);
 				Assert.True(information.TransactionCount >= 1);
+				Assert.True(information.OldestTransactionAge >= 20);
 				Assert.EndsWith("/$TxfLog", information.LogPath);
 				transaction.Rollback();
 				Assert.DoesNotContain(FileSystem.GetTransactions(_root), item => item.ID == transaction.ID);
