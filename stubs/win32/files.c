@@ -1390,8 +1390,10 @@ void files_committed(void *transaction, BOOL enlisted)
 	commit++;
 	while ((undo = transaction_undo_data(transaction, &cursor, undo_file)) != NULL)
 	{
+		if (undo->change == MINIVERSION)
+			continue;
 		struct volume_commits *commits = commits_of(undo->device);
-		if (undo->change == MINIVERSION || commits->counted == commit)
+		if (commits->counted == commit)
 			continue;
 		commits->counted = commit;
 		*(enlisted ? &commits->two_phase : &commits->one_phase) += 1;

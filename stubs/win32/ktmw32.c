@@ -152,11 +152,13 @@ static void notify(struct enlistment *enlistment, DWORD type)
 static void end_transaction(struct transaction *transaction, DWORD outcome)
 {
 	struct undo_record *record = transaction->undo;
-	BOOL enlisted = FALSE;
-	for (struct enlistment *enlistment = enlistments; enlistment; enlistment = enlistment->next)
-		enlisted |= enlistment->transaction == transaction;
 	if (outcome == OUTCOME_COMMITTED)
-		files_committed(transaction, enlisted);
+	{
+		struct enlistment *enlistment = enlistments;
+		while (enlistment && enlistment->transaction != transaction)
+			enlistment = enlistment->next;
+		files_committed(transaction, enlistment != NULL);
+	}
 	transaction->undo = NULL;
 	while (record)
 	{
