@@ -12,6 +12,8 @@ namespace Privivio.Tests
 		[InlineData(2057, 2000000000012, NumeralType.Cardinal, "twelve")]
 		[InlineData(1033, 21, NumeralType.Ordinal, "twenty first")]
 		[InlineData(1033, 1021, NumeralType.Ordinal, "one thousand twenty first")]
+		[InlineData(1033, 300, NumeralType.Ordinal, "three hundredth")]
+		[InlineData(2057, 5000000, NumeralType.Ordinal, "five millionth")]
 		[InlineData(9999, 12, NumeralType.Cardinal, "twelve")]
 		public void EnglishNumerals(int localeID, long value, NumeralType type, string expected)
 		{

@@ -249,11 +249,11 @@ namespace Privivio.Text
 				}
 			} else {
 				if (tens == 0) {
-					// For an exact hundred, the hundreds digit itself takes the ordinal word,
-					// followed by " hundred".
+					// For an exact hundred, the hundreds digit stays cardinal and "hundred"
+					// takes the ordinal ending: "three hundredth".
 					if (unit == 0) {
 						// 100-900
-						formattedValue = OrdinalNameFromValueInternal(hundreds) + " hundred";
+						formattedValue = CardinalNameFromValueInternal(hundreds) + " hundredth";
 					} else {
 						// [1x0-9x0] and [x]
 						formattedValue = CardinalNameFromValueInternal(hundreds) + " hundred and " + OrdinalNameFromValueInternal(unit);
@@ -288,11 +288,12 @@ namespace Privivio.Text
 			String formattedValue = String.Empty;
 			if (milliard > 0)
 			{
-				// A group is ordinal only when every group below it is zero. For 5000000 this is
-				// the million group, while for 5000001 the million group stays cardinal.
+				// A group is ordinal only when every group below it is zero: its number stays
+				// cardinal and its unit word takes "th". For 5000000 this gives "five millionth",
+				// while for 5000001 the million group stays cardinal.
 				if (million <= 0 && thousand <= 0 && unit <= 0)
 				{
-					formattedValue = formattedValue + (formattedValue.Length == 0 ? String.Empty : " ") + OrdinalNameFromValueInternal(milliard, suppressExtraNumbers) + _unitForms[3];
+					formattedValue = formattedValue + (formattedValue.Length == 0 ? String.Empty : " ") + CardinalNameFromValueInternal(milliard, suppressExtraNumbers) + _unitForms[3] + "th";
 				}
 				else
 				{
@@ -304,7 +305,7 @@ namespace Privivio.Text
 			{
 				if (thousand <= 0 && unit <= 0)
 				{
-					formattedValue = formattedValue + (formattedValue.Length == 0 ? String.Empty : " ") + OrdinalNameFromValueInternal(million, suppressExtraNumbers) + _unitForms[2];
+					formattedValue = formattedValue + (formattedValue.Length == 0 ? String.Empty : " ") + CardinalNameFromValueInternal(million, suppressExtraNumbers) + _unitForms[2] + "th";
 				}
 				else
 				{
@@ -318,7 +319,7 @@ namespace Privivio.Text
 				// giving "one thousand twenty first".
 				if (unit <= 0)
 				{
-					formattedValue = formattedValue + (formattedValue.Length == 0 ? String.Empty : " ") + OrdinalNameFromValueInternal(thousand, suppressExtraNumbers) + _unitForms[1];
+					formattedValue = formattedValue + (formattedValue.Length == 0 ? String.Empty : " ") + CardinalNameFromValueInternal(thousand, suppressExtraNumbers) + _unitForms[1] + "th";
 				}
 				else
 				{
