@@ -7,6 +7,7 @@ namespace Privivio
 	{
 		ERROR_SUCCESS = 0,
 		OperationCompleted = 0,
+		FileNotFound = 2,
 		NoMoreFiles = 18,
 		MoreDataAvailable = 234,
 	}

@@ -89,14 +89,14 @@ namespace Privivio.IO
 			{
 				// The attributes and options enums are OR-ed into the single flags-and-attributes
 				// argument of CreateFileW.
-				SafeFileHandle handle = NativeMethods.CreateFileW (path, accessRights, shareMode, security.Pointer, creationMode, (int) attributes | (int) options, IntPtr.Zero);
+				SafeFileHandle handle = NativeMethods.CreateFileW (path, accessRights, shareMode, security.Pointer, ToCreationDisposition (creationMode), (int) attributes | (int) options, IntPtr.Zero);
 
 				if (handle.IsInvalid)
 					throw NativeException.Create ();
 
 				// The last argument marks the stream as not transacted.
 				// CreateFileMiniVersion(transaction, fileStream) later rejects such streams.
-				return new TransactedFileStream (path, handle, ToFileAccess (accessRights), bufferSize, options.HasFlag (FileOptions.Asynchronous), false);
+				return ToAppendPosition (new TransactedFileStream (path, handle, ToFileAccess (accessRights), bufferSize, options.HasFlag (FileOptions.Asynchronous), false), creationMode);
 			}
 		}
 
@@ -110,12 +110,12 @@ namespace Privivio.IO
 			{
 				// This overload passes no FileAttributes, so only the option bits reach the flags
 				// argument.
-				SafeFileHandle handle = NativeMethods.CreateFileW (path, ToFileAccessRights (access), shareMode, security.Pointer, creationMode, (int) options, IntPtr.Zero);
+				SafeFileHandle handle = NativeMethods.CreateFileW (path, ToFileAccessRights (access), shareMode, security.Pointer, ToCreationDisposition (creationMode), (int) options, IntPtr.Zero);
 
 				if (handle.IsInvalid)
 					throw NativeException.Create ();
 
-				return new TransactedFileStream (path, handle, access, bufferSize, options.HasFlag (FileOptions.Asynchronous), false);
+				return ToAppendPosition (new TransactedFileStream (path, handle, access, bufferSize, options.HasFlag (FileOptions.Asynchronous), false), creationMode);
 			}
 		}
 
@@ -132,13 +132,13 @@ namespace Privivio.IO
 			{
 				// miniVersionID goes by ref. Latest, the value the shorter overloads pass, opens
 				// the current transacted view.
-				SafeFileHandle handle = NativeMethods.CreateFileTransactedW (path, accessRights, shareMode, security.Pointer, creationMode, (int) attributes | (int) options, IntPtr.Zero, transaction.DangerousGetHandle (),
+				SafeFileHandle handle = NativeMethods.CreateFileTransactedW (path, accessRights, shareMode, security.Pointer, ToCreationDisposition (creationMode), (int) attributes | (int) options, IntPtr.Zero, transaction.DangerousGetHandle (),
 																						ref miniVersionID, IntPtr.Zero);
 
 				if (handle.IsInvalid)
 					throw NativeException.Create ();
 
-				return new TransactedFileStream (path, handle, ToFileAccess (accessRights), bufferSize, options.HasFlag (FileOptions.Asynchronous), true);
+				return ToAppendPosition (new TransactedFileStream (path, handle, ToFileAccess (accessRights), bufferSize, options.HasFlag (FileOptions.Asynchronous), true), creationMode);
 			}
 		}
 

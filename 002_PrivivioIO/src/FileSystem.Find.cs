@@ -33,8 +33,10 @@ namespace Privivio.IO
 
 					switch ((SystemResult) lastWin32Error)
 					{
-						// An empty match ends the search with no entries instead of throwing.
+						// An empty match, which Windows ends with FileNotFound, gives no entries
+						// instead of throwing.
 						case SystemResult.OperationCompleted:
+						case SystemResult.FileNotFound:
 						case SystemResult.NoMoreFiles:
 						{
 							break;
@@ -89,6 +91,7 @@ namespace Privivio.IO
 					switch ((SystemResult) lastWin32Error)
 					{
 						case SystemResult.OperationCompleted:
+						case SystemResult.FileNotFound:
 						case SystemResult.NoMoreFiles:
 						{
 							break;

@@ -88,6 +88,24 @@ namespace Privivio.IO
         }
 
         /// <summary>
+        /// Windows has no Append disposition: an appending file opens or is created, and
+        /// <see cref="ToAppendPosition"/> starts its stream at the end.
+        /// </summary>
+        private static FileMode
+            ToCreationDisposition(FileMode creationMode)
+        {
+            return creationMode == FileMode.Append ? FileMode.OpenOrCreate : creationMode;
+        }
+
+        private static TransactedFileStream
+            ToAppendPosition(TransactedFileStream stream, FileMode creationMode)
+        {
+            if (creationMode == FileMode.Append)
+                stream.Seek(0, SeekOrigin.End);
+            return stream;
+        }
+
+        /// <summary>
         /// True only for "." and "..". The name is a NUL-terminated buffer, so index 2 is read even
         /// for ".", and the buffer must hold at least three chars.
         /// </summary>

@@ -28,7 +28,7 @@ namespace Privivio.IO
 		[return: MarshalAs(UnmanagedType.Bool)]
 		internal static extern bool RemoveDirectoryTransactedW(string path, SafeKtmTransactionHandle transaction);
 
-		/// <summary>The FileMode value is the creation disposition; Append opens or creates and goes to the end.</summary>
+		/// <summary>The FileMode value is the creation disposition; Windows has no Append, so FileSystem passes OpenOrCreate.</summary>
 		[DllImport("kernel32.dll", CharSet = CharSet.Unicode, ExactSpelling = true, SetLastError = true)]
 		internal static extern SafeFileHandle CreateFileW(string path, FileAccessRights accessRights, FileShare shareMode, IntPtr securityAttributes, FileMode creationDisposition,
 			int flagsAndAttributes, IntPtr templateFile);

@@ -429,11 +429,11 @@ static HANDLE open_content(const uint8_t *content, size_t size)
 }
 
 /* The creation disposition is the FileMode value: CreateNew 1, Create 2, Open 3,
-   OpenOrCreate 4, Truncate 5, and Append 6, which opens or creates and goes to the end. */
+   OpenOrCreate 4 and Truncate 5; as on Windows, there is no Append (6). */
 static HANDLE create_file(const WCHAR *path, DWORD access, DWORD disposition, DWORD flags, void *transaction)
 {
-	static const int creation[7] = { -1, O_CREAT | O_EXCL, O_CREAT | O_TRUNC, 0, O_CREAT, O_TRUNC, O_CREAT };
-	if (disposition < 1 || disposition > 6)
+	static const int creation[6] = { -1, O_CREAT | O_EXCL, O_CREAT | O_TRUNC, 0, O_CREAT, O_TRUNC };
+	if (disposition < 1 || disposition > 5)
 		return (errno = ERROR_INVALID_PARAMETER, INVALID_HANDLE_VALUE);
 	char *name = utf8_from_utf16(path);
 	struct stat status;
@@ -470,15 +470,13 @@ static HANDLE create_file(const WCHAR *path, DWORD access, DWORD disposition, DW
 		{
 			if (!exists)
 				record(transaction, CREATED_FILE, name, NULL);
-			if (disposition == 6)
-				lseek(file, 0, SEEK_END);
 			/* .NET closes the descriptor itself: the name goes now, the data when it closes. */
 			if (flags & FILE_FLAG_DELETE_ON_CLOSE)
 				unlink(name);
 			if (transaction)
 				remember_file(file, transaction, name);
 			result = (HANDLE)(intptr_t)file;
-			errno = exists && (disposition == 2 || disposition == 4 || disposition == 6) ? ERROR_ALREADY_EXISTS : 0;
+			errno = exists && (disposition == 2 || disposition == 4) ? ERROR_ALREADY_EXISTS : 0;
 		}
 	}
 	free(name);
@@ -826,7 +824,7 @@ static BOOL next_file(struct file_search *search, struct find_data *data)
 	return fail(ERROR_NO_MORE_FILES);
 }
 
-/* A folder without a match ends the search with ERROR_NO_MORE_FILES. */
+/* A folder without a match ends the search with ERROR_FILE_NOT_FOUND, as Windows does. */
 static HANDLE find_first(const WCHAR *mask, struct find_data *data)
 {
 	char *path = utf8_from_utf16(mask);
@@ -853,6 +851,7 @@ static HANDLE find_first(const WCHAR *mask, struct find_data *data)
 	free(path);
 	if (!next_file(search, data))
 	{
+		fail(ERROR_FILE_NOT_FOUND);
 		release_search(search);
 		return INVALID_HANDLE_VALUE;
 	}

@@ -86,6 +86,7 @@ namespace Privivio.Tests
 			Assert.True(FileSystem.GetAttributes(transaction, At("kept.txt")).IsReadOnly);
 			Assert.Equal(new[] { "copy.txt", "hard.txt", "kept.txt", "made", "moved.txt", "soft" },
 				FileSystem.FindFiles(transaction, _root, "*").Select(entry => entry.Name).OrderBy(name => name, StringComparer.Ordinal));
+			Assert.Empty(FileSystem.FindFiles(transaction, _root, "*.none"));
 			return State();
 		}
 
@@ -164,11 +165,15 @@ namespace Privivio.Tests
 				{
 					Write(stream, "after");
 				}
-				Assert.Equal("after", Read(FileSystem.CreateFile(transaction, At("view.txt"), FileMode.Open, FileAccessRights.GenericRead, FileShare.Read, FileMiniVersionID.Latest)));
+				using (TransactedFileStream stream = FileSystem.CreateFile(transaction, At("view.txt"), FileMode.Append, FileAccessRights.GenericWrite))
+				{
+					Write(stream, "!");
+				}
+				Assert.Equal("after!", Read(FileSystem.CreateFile(transaction, At("view.txt"), FileMode.Open, FileAccessRights.GenericRead, FileShare.Read, FileMiniVersionID.Latest)));
 				Assert.Equal("before", Read(FileSystem.CreateFile(transaction, At("view.txt"), FileMode.Open, FileAccessRights.GenericRead, FileShare.Read, (FileMiniVersionID)0)));
 				transaction.Commit();
 			}
-			Assert.Equal("after", File.ReadAllText(At("view.txt")));
+			Assert.Equal("after!", File.ReadAllText(At("view.txt")));
 		}
 
 		[Fact]
