@@ -8,10 +8,10 @@ using System.Security.AccessControl;
 namespace Privivio.Platform
 {
     /// <summary>
-    /// Pack = 1 keeps the fields back to back with no padding, so the layout matches the record the
-    /// kernel hands back; reordering or changing field sizes breaks reading it.
+    /// The fields keep their natural alignment, as in the record the kernel hands back;
+    /// reordering or changing field sizes breaks reading it.
     /// </summary>
-    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    [StructLayout(LayoutKind.Sequential)]
     internal struct KtmEnlistmentNotification
     {
         public IntPtr Context;

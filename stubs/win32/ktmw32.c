@@ -739,11 +739,12 @@ API BOOL RecoverResourceManager(HANDLE handle)
 	return handle_get(handle, HANDLE_RESOURCE_MANAGER) != NULL;
 }
 
-/* Hands out the oldest notification in the Pack=1 layout of KtmEnlistmentNotification: key (8),
-   type (4), virtual clock (8), argument length (4); waits up to timeout milliseconds. */
+/* Hands out the oldest notification, laid out and aligned as Windows does: key, type, virtual
+   clock, argument length; waits up to timeout milliseconds. */
 API BOOL GetNotificationResourceManager(HANDLE handle, uint8_t *buffer, DWORD length, DWORD timeout, DWORD *returned)
 {
-	const DWORD size = 24;
+	struct record { void *key; DWORD type; int64_t clock; int32_t argumentLength; };
+	const DWORD size = sizeof(struct record);
 	struct timespec until = realtime_after(timeout);
 	pthread_mutex_lock(&win32_lock);
 	struct resource_manager *manager = handle_get(handle, HANDLE_RESOURCE_MANAGER);
@@ -766,12 +767,9 @@ API BOOL GetNotificationResourceManager(HANDLE handle, uint8_t *buffer, DWORD le
 	else if (result)
 	{
 		struct notification *notification = manager->queue;
-		int32_t argumentLength = 0;
+		struct record record = { notification->key, notification->type, notification->clock, 0 };
 		manager->queue = notification->next;
-		memcpy(buffer, &notification->key, 8);
-		memcpy(buffer + 8, &notification->type, 4);
-		memcpy(buffer + 12, &notification->clock, 8);
-		memcpy(buffer + 20, &argumentLength, 4);
+		memcpy(buffer, &record, size);
 		if (returned)
 			*returned = size;
 		free(notification);
