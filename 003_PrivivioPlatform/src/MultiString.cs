@@ -21,11 +21,11 @@ namespace Privivio.Platform
         {
             // Find all of the indices of null characters in the string.
             List<int> index = new List<int>();
-            // Offset 0 always starts the first string.
-            index.Add(0);
+            // The segment's offset always starts the first string.
+            index.Add(data.Offset);
             // The last char is skipped so the final terminator does not start an empty extra
-            // string. The loop reads data.Array from index 0 and does not add data.Offset.
-            for (int i = 0; i < data.Count - 1; i++)
+            // string.
+            for (int i = data.Offset; i < data.Offset + data.Count - 1; i++)
             {
                 if (data.Array[i] == '\0')
                 {

@@ -174,6 +174,7 @@ namespace Privivio.Tests
 			Assert.Throws<ArgumentException>(() => new RegistryValueInfo("x", "text", RegistryValueType.Binary));
 			Assert.Equal(new byte[] { (byte)'a', 0, 0, 0, 0, 0 }, MultiString.GetBytes(new[] { "a" }, Encoding.Unicode));
 			Assert.Empty(MultiString.GetStrings(new ArraySegment<byte>(new byte[2]), Encoding.Unicode));
+			Assert.Equal(new[] { "b", "c" }, MultiString.GetStrings(new ArraySegment<char>("a\0b\0c\0\0".ToCharArray(), 2, 5)));
 		}
 	}
 }
