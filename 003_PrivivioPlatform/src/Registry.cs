@@ -6,16 +6,16 @@ namespace Privivio.Platform {
 		/// Predefined hive keys are built from pseudo handle values, not from opened handles. They
 		/// are shared static instances, so a caller disposing one affects every user of it.
 		/// </summary>
-		static readonly RegistryKey _classesRootKey = new RegistryKey(new IntPtr((long)RegistryHive.ClassesRoot), RegistryAccessRights.GenericRead);
-		static readonly RegistryKey _currentUserKey = new RegistryKey(new IntPtr((long)RegistryHive.CurrentUser), RegistryAccessRights.GenericRead);
-		static readonly RegistryKey _localMachineKey = new RegistryKey(new IntPtr((long)RegistryHive.LocalMachine), RegistryAccessRights.GenericRead);
-		static readonly RegistryKey _usersKey = new RegistryKey(new IntPtr((long)RegistryHive.Users), RegistryAccessRights.GenericRead);
-		static readonly RegistryKey _performanceDataKey = new RegistryKey(new IntPtr((long)RegistryHive.PerformanceData), RegistryAccessRights.GenericRead);
-		static readonly RegistryKey _currentConfigKey = new RegistryKey(new IntPtr((long)RegistryHive.CurrentConfig), RegistryAccessRights.GenericRead);
-		static readonly RegistryKey _dynDataKey = new RegistryKey(new IntPtr((long)RegistryHive.DynData), RegistryAccessRights.GenericRead);
-		static readonly RegistryKey _currentUserLocalSettingsKey = new RegistryKey(new IntPtr((long)RegistryHive.CurrentUserLocalSettings), RegistryAccessRights.GenericRead);
-		static readonly RegistryKey _performanceTextKey = new RegistryKey(new IntPtr((long)RegistryHive.PerformanceText), RegistryAccessRights.GenericRead);
-		static readonly RegistryKey _performanceNlsTextKey = new RegistryKey(new IntPtr((long)RegistryHive.PerformanceNlsText), RegistryAccessRights.GenericRead);
+		static readonly RegistryKey _classesRootKey = OpenLocal(RegistryHive.ClassesRoot);
+		static readonly RegistryKey _currentUserKey = OpenLocal(RegistryHive.CurrentUser);
+		static readonly RegistryKey _localMachineKey = OpenLocal(RegistryHive.LocalMachine);
+		static readonly RegistryKey _usersKey = OpenLocal(RegistryHive.Users);
+		static readonly RegistryKey _performanceDataKey = OpenLocal(RegistryHive.PerformanceData);
+		static readonly RegistryKey _currentConfigKey = OpenLocal(RegistryHive.CurrentConfig);
+		static readonly RegistryKey _dynDataKey = OpenLocal(RegistryHive.DynData);
+		static readonly RegistryKey _currentUserLocalSettingsKey = OpenLocal(RegistryHive.CurrentUserLocalSettings);
+		static readonly RegistryKey _performanceTextKey = OpenLocal(RegistryHive.PerformanceText);
+		static readonly RegistryKey _performanceNlsTextKey = OpenLocal(RegistryHive.PerformanceNlsText);
 		[DebuggerStepThrough]
 		public static RegistryKey GetCurrentThreadUserKey() {
 			SafeRegistryKeyHandle handle;
@@ -24,8 +24,8 @@ namespace Privivio.Platform {
 		}
 		[DebuggerStepThrough]
 		public static RegistryKey OpenLocal(RegistryHive hive) {
-			// Casting the hive to int for this key, where the static fields cast to long, changes
-			// the pointer value if the hive value does not fit in an int.
+			// Casting the hive to int sign-extends it, as Windows' predefined handles are, and
+			// keeps it within a 32-bit pointer.
 			return new RegistryKey(new IntPtr((int)hive), RegistryAccessRights.GenericRead);
 		}
 		[DebuggerStepThrough]
