@@ -9,6 +9,7 @@ namespace Privivio
 	/// </summary>
 	internal static class NativeMethods
 	{
+		internal const int FORMAT_MESSAGE_IGNORE_INSERTS = 0x00000200;
 		internal const int FORMAT_MESSAGE_FROM_SYSTEM = 0x00001000;
 
 		[DllImport("kernel32.dll", CharSet = CharSet.Unicode, ExactSpelling = true, SetLastError = true)]

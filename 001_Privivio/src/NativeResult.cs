@@ -78,7 +78,7 @@ namespace Privivio
 				}
 				)
 				if (NativeMethods.FormatMessageW(
-						NativeMethods.FORMAT_MESSAGE_FROM_SYSTEM,
+						NativeMethods.FORMAT_MESSAGE_FROM_SYSTEM | NativeMethods.FORMAT_MESSAGE_IGNORE_INSERTS,
 						IntPtr.Zero,
 						result,
 						lcid,

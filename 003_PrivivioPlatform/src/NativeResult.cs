@@ -26,9 +26,10 @@ namespace Privivio.Platform {
 				1033
 			};
 			foreach (var language in languages) {
-				// 0x1000 formats a message from the system table. A return of zero means no
+				// 0x1000 formats a message from the system table, and 0x200 leaves its inserts
+				// such as %1 as they are, since no arguments are passed. A return of zero means no
 				// message was found for that language.
-				if (NativeMethods.FormatMessageW(0x1000, IntPtr.Zero, result, language, buffer, buffer.Capacity, IntPtr.Zero) != 0) {
+				if (NativeMethods.FormatMessageW(0x1200, IntPtr.Zero, result, language, buffer, buffer.Capacity, IntPtr.Zero) != 0) {
 					return buffer.ToString().Trim();
 				}
 			}

@@ -133,7 +133,7 @@ static const struct { LONG code; const char *text; } messages[] =
 	{ WAIT_TIMEOUT, "The wait timed out." },
 	{ ERROR_NO_MORE_ITEMS, "No more items are available." },
 	{ ERROR_DIRECTORY, "The name is not a directory." },
-	{ ERROR_MR_MID_NOT_FOUND, "No message is known for the code." },
+	{ ERROR_MR_MID_NOT_FOUND, "No message is known for code %1." },
 	{ ERROR_KEY_DELETED, "The registry key has been deleted." },
 	{ ERROR_REQUEST_ABORTED, "The request was cancelled." },
 	{ ERROR_UNSUPPORTED_TYPE, "The value has a type that was not asked for." },
@@ -150,9 +150,12 @@ static const struct { LONG code; const char *text; } messages[] =
 	{ E_INVALIDARG, "An argument is not valid." },
 };
 
+#define FORMAT_MESSAGE_IGNORE_INSERTS 0x00000200
 #define FORMAT_MESSAGE_FROM_SYSTEM 0x00001000
 
-/* Only system messages are known; the language is not looked at, every message is English. */
+/* Only system messages are known; the language is not looked at, every message is English.
+   Inserts such as %1 stand as they are under FORMAT_MESSAGE_IGNORE_INSERTS; the stand-in fills
+   none from arguments, so without that flag a message that has them fails. */
 API DWORD FormatMessageW(DWORD flags, const void *source, DWORD messageId, DWORD languageId, WCHAR *buffer, DWORD size, void *arguments)
 {
 	(void)source; (void)languageId; (void)arguments;
@@ -162,6 +165,8 @@ API DWORD FormatMessageW(DWORD flags, const void *source, DWORD messageId, DWORD
 	{
 		if ((DWORD)messages[i].code != messageId)
 			continue;
+		if ((flags & FORMAT_MESSAGE_IGNORE_INSERTS) == 0 && strchr(messages[i].text, '%'))
+			return (DWORD)fail(ERROR_INVALID_PARAMETER);
 		long written = utf16_from_utf8(messages[i].text, buffer, size);
 		if (written < 0)
 			return (DWORD)fail(ERROR_INSUFFICIENT_BUFFER);

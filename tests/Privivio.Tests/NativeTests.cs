@@ -79,6 +79,7 @@ namespace Privivio.Tests
 		{
 			Assert.Equal("The file does not exist.", NativeResult.GetMessage(2));
 			Assert.Equal("12345 (0x00003039)", NativeResult.GetMessage(12345));
+			Assert.Equal("No message is known for code %1.", NativeResult.GetMessage(317));
 
 			NativeResult.ThrowOnWin32Error(0);
 			NativeResult.ThrowOnWin32Error(SystemResult.ERROR_SUCCESS);

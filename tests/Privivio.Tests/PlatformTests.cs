@@ -59,6 +59,7 @@ namespace Privivio.Tests
 		{
 			Assert.Equal("The file does not exist.", NativeResult.GetMessage(2));
 			Assert.Equal("4321 (0x000010e1)", NativeResult.GetMessage(4321));
+			Assert.Equal("No message is known for code %1.", NativeResult.GetMessage(317));
 			NativeResult.ThrowOnWin32Error(SystemResult.ERROR_SUCCESS);
 			Assert.Equal(6, Assert.Throws<NativeException>(() => NativeResult.ThrowOnWin32Error(6)).HResult);
 			Assert.True(NativeResult.ComFailed((ComResult)(-1)));
