@@ -66,8 +66,6 @@ namespace Privivio.Platform
             }
             finally
             {
-                // Opening an existing manager does not set _id, so ID stays Guid.Empty for
-                // instances built this way.
                 _handle = NativeMethods.OpenResourceManager(accessRights, transactionManager.DangerousGetHandle(), ref id);
                 if (_handle.IsInvalid)
                 {
@@ -77,6 +75,7 @@ namespace Privivio.Platform
                 {
                     throw NativeException.Create();
                 }
+                _id = id;
             }
         }
 

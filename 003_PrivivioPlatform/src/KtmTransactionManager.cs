@@ -26,9 +26,11 @@ namespace Privivio.Platform {
 					throw NativeException.Create();
 				}
 				// Recovery failure throws from the constructor, so the handle just created is
-				// never disposed through this object.
+				// closed here, after the error has been read.
 				if (!NativeMethods.RecoverTransactionManager(_handle)) {
-					throw NativeException.Create();
+					NativeException error = NativeException.Create();
+					_handle.Dispose();
+					throw error;
 				}
 			}
 		}
@@ -45,7 +47,9 @@ namespace Privivio.Platform {
 					throw NativeException.Create();
 				}
 				if (!NativeMethods.RecoverTransactionManager(_handle)) {
-					throw NativeException.Create();
+					NativeException error = NativeException.Create();
+					_handle.Dispose();
+					throw error;
 				}
 			}
 		}
@@ -59,7 +63,9 @@ namespace Privivio.Platform {
 					throw NativeException.Create();
 				}
 				if (!NativeMethods.RecoverTransactionManager(_handle)) {
-					throw NativeException.Create();
+					NativeException error = NativeException.Create();
+					_handle.Dispose();
+					throw error;
 				}
 			}
 		}
