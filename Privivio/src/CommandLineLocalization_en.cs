@@ -54,23 +54,23 @@ namespace Privivio {
 
         /// <summary>
         /// Maps the formatter's noun form to an index into the two-element form arrays. Any result
-        /// other than Unused2 yields 0, the first form.
+        /// other than EN_Plural yields 0, the first form.
         /// </summary>
         int WordFormIndexFromNumeral(long value) {
-            switch (_numeralFormatter.NounFormFromNumeral(value, NumeralType.Cardinal, WordGender.Neuter, WordForms.Unused1)) {
-                case WordForms.Unused1: return 0;
-                case WordForms.Unused2: return 1;
+            switch (_numeralFormatter.NounFormFromNumeral(value, NumeralType.Cardinal, WordGender.Neuter, WordForms.EN_Singular)) {
+                case WordForms.EN_Singular: return 0;
+                case WordForms.EN_Plural: return 1;
             }
             // should not happen
             return 0;
         }
 
         /// <summary>
-        /// Uses the same cardinal, neuter, Unused1 settings as WordFormIndexFromNumeral, so the
+        /// Uses the same cardinal, neuter, EN_Singular settings as WordFormIndexFromNumeral, so the
         /// spelled number and its noun form agree.
         /// </summary>
         String NumeralNameFromValue(long value) {
-            return _numeralFormatter.NumeralNameFromValue(value, NumeralType.Cardinal, WordGender.Neuter, WordForms.Unused1, false);
+            return _numeralFormatter.NumeralNameFromValue(value, NumeralType.Cardinal, WordGender.Neuter, WordForms.EN_Singular, false);
         }
 
 #endregion

@@ -20,10 +20,10 @@ namespace Privivio
 			// switch maps that form onto a position in the twelve-entry tables below.
 			switch (_numeralFormatter.NounFormFromNumeral(value, NumeralType.Cardinal, gender, form))
 			{
-				case WordForms.Unused1: return 0;
-				case WordForms.Unused2: return 1;
+				case WordForms.RU_SubjectiveCase: return 0;
+				case WordForms.RU_GenitiveCase: return 1;
 				case WordForms.RU_DativeCase: return 2;
-				case WordForms.Unused3: return 3;
+				case WordForms.RU_AccusativeCase: return 3;
 				case WordForms.RU_InstrumentalCase: return 4;
 				case WordForms.RU_PrepositionalCase: return 5;
 				case WordForms.RU_Plural_SubjectiveCase: return 6;
@@ -121,14 +121,14 @@ namespace Privivio
 					_cultureInfo,
 					"Аргумент '{0}' не указан. Ожидается не менее {1} {2}.",
 					argumentName,
-					NumeralNameFromValue(limit, WordGender.Masculine, WordForms.Unused2), ArgumentInstanceForms[WordFormIndexFromNumeral(limit, WordGender.Masculine, WordForms.Unused2)]);
+					NumeralNameFromValue(limit, WordGender.Masculine, WordForms.RU_GenitiveCase), ArgumentInstanceForms[WordFormIndexFromNumeral(limit, WordGender.Masculine, WordForms.RU_GenitiveCase)]);
 			else
 				return string.Format(
 					_cultureInfo,
 					"Аргумент '{0}' был указан {1} {2}. Ожидается не менее {3} {4}.",
 					argumentName,
-					NumeralNameFromValue(count, WordGender.Masculine, WordForms.Unused1), TimeForms[WordFormIndexFromNumeral(count, WordGender.Masculine, WordForms.Unused1)],
-					NumeralNameFromValue(limit, WordGender.Masculine, WordForms.Unused2), ArgumentInstanceForms[WordFormIndexFromNumeral(limit, WordGender.Masculine, WordForms.Unused2)]
+					NumeralNameFromValue(count, WordGender.Masculine, WordForms.RU_SubjectiveCase), TimeForms[WordFormIndexFromNumeral(count, WordGender.Masculine, WordForms.RU_SubjectiveCase)],
+					NumeralNameFromValue(limit, WordGender.Masculine, WordForms.RU_GenitiveCase), ArgumentInstanceForms[WordFormIndexFromNumeral(limit, WordGender.Masculine, WordForms.RU_GenitiveCase)]
 						);
 		}
 
@@ -138,8 +138,8 @@ namespace Privivio
 				_cultureInfo,
 				"Аргумент '{0}' был указан {1} {2}. Ожидается не более {3} {4}.",
 				argumentName,
-				NumeralNameFromValue(count, WordGender.Masculine, WordForms.Unused1), TimeForms[WordFormIndexFromNumeral(count, WordGender.Masculine, WordForms.Unused1)],
-				NumeralNameFromValue(limit, WordGender.Masculine, WordForms.Unused2), ArgumentInstanceForms[WordFormIndexFromNumeral(limit, WordGender.Masculine, WordForms.Unused2)]
+				NumeralNameFromValue(count, WordGender.Masculine, WordForms.RU_SubjectiveCase), TimeForms[WordFormIndexFromNumeral(count, WordGender.Masculine, WordForms.RU_SubjectiveCase)],
+				NumeralNameFromValue(limit, WordGender.Masculine, WordForms.RU_GenitiveCase), ArgumentInstanceForms[WordFormIndexFromNumeral(limit, WordGender.Masculine, WordForms.RU_GenitiveCase)]
 					);
 		}
 
@@ -153,15 +153,15 @@ namespace Privivio
 				buffer.AppendFormat(
 					_cultureInfo,
 					"Не указаны безымянные аргументы. Ожидается не менее {0} {1} ({2}",
-					NumeralNameFromValue(limit, WordGender.Masculine, WordForms.Unused2), UnnamedArgumentForms[WordFormIndexFromNumeral(limit, WordGender.Masculine, WordForms.Unused2)],
+					NumeralNameFromValue(limit, WordGender.Masculine, WordForms.RU_GenitiveCase), UnnamedArgumentForms[WordFormIndexFromNumeral(limit, WordGender.Masculine, WordForms.RU_GenitiveCase)],
 					arguments[0]
 					);
 			else
 				buffer.AppendFormat(
 					_cultureInfo,
 					(count == 1) ? "Указан {0} {1}. Ожидается не менее {2} {3} ({4}" : "Указано {0} {1}. Ожидается не менее {2} {3} ({4}",
-					NumeralNameFromValue(count, WordGender.Masculine, WordForms.Unused1), UnnamedArgumentForms[WordFormIndexFromNumeral(count, WordGender.Masculine, WordForms.Unused1)],
-					NumeralNameFromValue(limit, WordGender.Masculine, WordForms.Unused2), UnnamedArgumentForms[WordFormIndexFromNumeral(limit, WordGender.Masculine, WordForms.Unused2)],
+					NumeralNameFromValue(count, WordGender.Masculine, WordForms.RU_SubjectiveCase), UnnamedArgumentForms[WordFormIndexFromNumeral(count, WordGender.Masculine, WordForms.RU_SubjectiveCase)],
+					NumeralNameFromValue(limit, WordGender.Masculine, WordForms.RU_GenitiveCase), UnnamedArgumentForms[WordFormIndexFromNumeral(limit, WordGender.Masculine, WordForms.RU_GenitiveCase)],
 					arguments[0]
 					);
 			// Remaining names are appended comma-separated; starting at 1 because the first is
@@ -180,14 +180,14 @@ namespace Privivio
 				return string.Format(
 					_cultureInfo,
 					(count == 1) ? "Указан {0} {1}. Безымянные аргументы не ожидались." : "Указано {0} {1}. Безымянные аргументы не ожидались.",
-					NumeralNameFromValue(count, WordGender.Masculine, WordForms.Unused1), UnnamedArgumentForms[WordFormIndexFromNumeral(count, WordGender.Masculine, WordForms.Unused1)]
+					NumeralNameFromValue(count, WordGender.Masculine, WordForms.RU_SubjectiveCase), UnnamedArgumentForms[WordFormIndexFromNumeral(count, WordGender.Masculine, WordForms.RU_SubjectiveCase)]
 						);
 			else
 				return string.Format(
 					_cultureInfo,
 					(count == 1) ? "Указан {0} {1}. Ожидается не более {2} {3}." : "Указано {0} {1}. Ожидается не более {2} {3}.",
-					NumeralNameFromValue(count, WordGender.Masculine, WordForms.Unused1), UnnamedArgumentForms[WordFormIndexFromNumeral(count, WordGender.Masculine, WordForms.Unused1)],
-					NumeralNameFromValue(limit, WordGender.Masculine, WordForms.Unused2), UnnamedArgumentForms[WordFormIndexFromNumeral(limit, WordGender.Masculine, WordForms.Unused2)]
+					NumeralNameFromValue(count, WordGender.Masculine, WordForms.RU_SubjectiveCase), UnnamedArgumentForms[WordFormIndexFromNumeral(count, WordGender.Masculine, WordForms.RU_SubjectiveCase)],
+					NumeralNameFromValue(limit, WordGender.Masculine, WordForms.RU_GenitiveCase), UnnamedArgumentForms[WordFormIndexFromNumeral(limit, WordGender.Masculine, WordForms.RU_GenitiveCase)]
 						);
 		}
 
