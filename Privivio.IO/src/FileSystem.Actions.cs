@@ -5,7 +5,6 @@ using Microsoft.Win32.SafeHandles;
 using Microsoft.Win32;
 using Privivio.Platform;
 using System.IO;
-using Binary = System.Int32;
 
 namespace Privivio.IO
 {
@@ -246,7 +245,7 @@ namespace Privivio.IO
 			// FileMiniVersionData is read from it.
 			using (NativeMemory buffer = new NativeMemory (256))
 			{
-				Binary result;
+				Int32 result;
 
 				// Creates a miniversion on the transacted base handle. The returned ID is then
 				// used to open that snapshot read-only.

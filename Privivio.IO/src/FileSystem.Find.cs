@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 using System.Text;
 using Privivio.Platform;
 using Microsoft.Win32.SafeHandles;
-using Binary = System.Int32;
 
 namespace Privivio.IO
 {
@@ -29,7 +28,7 @@ namespace Privivio.IO
 				if (handle.IsInvalid)
 				{
 					// The error is read at once, before any other call can overwrite it.
-					Binary lastWin32Error = Marshal.GetLastWin32Error ();
+					Int32 lastWin32Error = Marshal.GetLastWin32Error ();
 
 					switch ((SystemResult) lastWin32Error)
 					{
@@ -86,7 +85,7 @@ namespace Privivio.IO
 			{
 				if (handle.IsInvalid)
 				{
-					Binary lastWin32Error = Marshal.GetLastWin32Error ();
+					Int32 lastWin32Error = Marshal.GetLastWin32Error ();
 
 					switch ((SystemResult) lastWin32Error)
 					{
@@ -133,7 +132,7 @@ namespace Privivio.IO
 			{
 				if (handle.IsInvalid)
 				{
-					Binary lastWin32Error = Marshal.GetLastWin32Error ();
+					Int32 lastWin32Error = Marshal.GetLastWin32Error ();
 
 					switch ((SystemResult) lastWin32Error)
 					{
@@ -171,7 +170,7 @@ namespace Privivio.IO
 			{
 				if (handle.IsInvalid)
 				{
-					Binary lastWin32Error = Marshal.GetLastWin32Error ();
+					Int32 lastWin32Error = Marshal.GetLastWin32Error ();
 
 					switch ((SystemResult) lastWin32Error)
 					{
@@ -252,7 +251,7 @@ namespace Privivio.IO
 			// 65536 chars for the multi-string result. length is the number of chars written,
 			// including the terminators.
 			char[] buffer = new char[256*256];
-			Binary length;
+			Int32 length;
 
 			if (!NativeMethods.GetVolumePathNamesForVolumeNameW (guidPath, buffer, buffer.Length, out length))
 				throw NativeException.Create ();
@@ -262,7 +261,7 @@ namespace Privivio.IO
 
         public static TransactionEntry[] GetTransactions (string rootPath)
         {
-            Binary bufferSize = Marshal.SizeOf(typeof(TransactionListData));
+            Int32 bufferSize = Marshal.SizeOf(typeof(TransactionListData));
 
             // Opened with all sharing modes and backup semantics so a directory handle can be
             // obtained. Failure returns null rather than throwing.
@@ -277,7 +276,7 @@ namespace Privivio.IO
                 {
                     using (NativeMemory buffer = new NativeMemory (bufferSize))
                     {
-                        Binary result;
+                        Int32 result;
 
                         if (!NativeMethods.DeviceIoControl (handle, FSCTL_TXFS_LIST_TRANSACTIONS, IntPtr.Zero, 0, buffer.Pointer, buffer.Size, out result, IntPtr.Zero))
                         {
@@ -297,7 +296,7 @@ namespace Privivio.IO
                         {
                             // Entries follow the header back to back. For example, the entry at
                             // index 2 starts at the header size plus twice the entry size.
-                            Binary dataOffset = Marshal.SizeOf(typeof(TransactionListData)) + (i * Marshal.SizeOf(typeof(TransactionEntryData)));
+                            Int32 dataOffset = Marshal.SizeOf(typeof(TransactionListData)) + (i * Marshal.SizeOf(typeof(TransactionEntryData)));
                             TransactionEntryData transactionData = buffer.ToStructure<TransactionEntryData>(dataOffset);
 
                             entries[i] = new TransactionEntry(transactionData.ID, transactionData.State);
@@ -311,7 +310,7 @@ namespace Privivio.IO
 
         public static TransactionFileEntry[] GetTransactionFiles (string rootPath, Guid transactionID)
         {
-            Binary bufferSize = Marshal.SizeOf(typeof(TransactionFileListData));
+            Int32 bufferSize = Marshal.SizeOf(typeof(TransactionFileListData));
 
             using (SafeFileHandle handle = NativeMethods.CreateFileW (rootPath, FileAccessRights.GenericRead, FileShare.Read | FileShare.Write | FileShare.Delete, IntPtr.Zero, FileMode.Open, FILE_FLAG_BACKUP_SEMANTICS, IntPtr.Zero))
             {
@@ -322,7 +321,7 @@ namespace Privivio.IO
                 {
                     using (NativeMemory buffer = new NativeMemory (bufferSize))
                     {
-                        Binary result;
+                        Int32 result;
 
                         // The locked-files FSCTL uses the same buffer for input and output. The
                         // transaction ID must be written into it before every call, including
@@ -344,7 +343,7 @@ namespace Privivio.IO
                         TransactionFileEntry[] entries = new TransactionFileEntry[data.FileNumber];
                         // The first entry's position is a byte offset from the start of the
                         // buffer. Each entry's Offset then gives the next one.
-                        Binary dataOffset = (Int32)data.Offset;
+                        Int32 dataOffset = (Int32)data.Offset;
 
                         for (Int32 i = 0; i < data.FileNumber; i++)
                         {
@@ -363,7 +362,7 @@ namespace Privivio.IO
 
         public static TxfResourceManagerEntry GetResorceManagerInfo(string rootPath)
         {
-            Binary bufferSize = Marshal.SizeOf(typeof(TxfResourceManagerEntryData));
+            Int32 bufferSize = Marshal.SizeOf(typeof(TxfResourceManagerEntryData));
 
             using (SafeFileHandle handle = NativeMethods.CreateFileW (rootPath, FileAccessRights.GenericRead, FileShare.Read | FileShare.Write | FileShare.Delete, IntPtr.Zero, FileMode.Open, FILE_FLAG_BACKUP_SEMANTICS, IntPtr.Zero))
             {
@@ -374,7 +373,7 @@ namespace Privivio.IO
                 {
                     using (NativeMemory buffer = new NativeMemory (bufferSize))
                     {
-                        Binary result;
+                        Int32 result;
 
                         if (!NativeMethods.DeviceIoControl (handle, FSCTL_TXFS_QUERY_RM_INFORMATION, IntPtr.Zero, 0, buffer.Pointer, buffer.Size, out result, IntPtr.Zero))
                         {

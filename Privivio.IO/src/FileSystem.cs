@@ -1,7 +1,6 @@
 using System;
 using Privivio.Platform;
 using Microsoft.Win32.SafeHandles;
-using Binary = System.Int32;
 using System.Security.AccessControl;
 using System.IO;
 
@@ -18,28 +17,28 @@ namespace Privivio.IO
         /// FSCTL control codes for Transactional NTFS, passed to DeviceIoControl on a volume or
         /// file handle.
         /// </summary>
-        private const Binary FSCTL_TXFS_MODIFY_RM = 0x00098144;
-        private const Binary FSCTL_TXFS_QUERY_RM_INFORMATION = 0x00094148;
-        private const Binary FSCTL_TXFS_ROLLFORWARD_REDO = 0x00098150;
-        private const Binary FSCTL_TXFS_ROLLFORWARD_UNDO = 0x00098154;
-        private const Binary FSCTL_TXFS_START_RM = 0x00098158;
-        private const Binary FSCTL_TXFS_SHUTDOWN_RM = 0x0009815C;
-        private const Binary FSCTL_TXFS_READ_BACKUP_INFORMATION = 0x00094160;
-        private const Binary FSCTL_TXFS_WRITE_BACKUP_INFORMATION = 0x00098164;
-        private const Binary FSCTL_TXFS_CREATE_SECONDARY_RM = 0x00098168;
-        private const Binary FSCTL_TXFS_GET_METADATA_INFO = 0x0009416C;
-        private const Binary FSCTL_TXFS_GET_TRANSACTED_VERSION = 0x00094170;
-        private const Binary FSCTL_TXFS_SAVEPOINT_INFORMATION = 0x00098178;
-        private const Binary FSCTL_TXFS_CREATE_MINIVERSION = 0x0009817C;
-        private const Binary FSCTL_TXFS_TRANSACTION_ACTIVE = 0x0009418C;
-        private const Binary FSCTL_TXFS_LIST_TRANSACTION_LOCKED_FILES = 0x000941E0;
-        private const Binary FSCTL_TXFS_LIST_TRANSACTIONS = 0x000941E4;
+        private const Int32 FSCTL_TXFS_MODIFY_RM = 0x00098144;
+        private const Int32 FSCTL_TXFS_QUERY_RM_INFORMATION = 0x00094148;
+        private const Int32 FSCTL_TXFS_ROLLFORWARD_REDO = 0x00098150;
+        private const Int32 FSCTL_TXFS_ROLLFORWARD_UNDO = 0x00098154;
+        private const Int32 FSCTL_TXFS_START_RM = 0x00098158;
+        private const Int32 FSCTL_TXFS_SHUTDOWN_RM = 0x0009815C;
+        private const Int32 FSCTL_TXFS_READ_BACKUP_INFORMATION = 0x00094160;
+        private const Int32 FSCTL_TXFS_WRITE_BACKUP_INFORMATION = 0x00098164;
+        private const Int32 FSCTL_TXFS_CREATE_SECONDARY_RM = 0x00098168;
+        private const Int32 FSCTL_TXFS_GET_METADATA_INFO = 0x0009416C;
+        private const Int32 FSCTL_TXFS_GET_TRANSACTED_VERSION = 0x00094170;
+        private const Int32 FSCTL_TXFS_SAVEPOINT_INFORMATION = 0x00098178;
+        private const Int32 FSCTL_TXFS_CREATE_MINIVERSION = 0x0009817C;
+        private const Int32 FSCTL_TXFS_TRANSACTION_ACTIVE = 0x0009418C;
+        private const Int32 FSCTL_TXFS_LIST_TRANSACTION_LOCKED_FILES = 0x000941E0;
+        private const Int32 FSCTL_TXFS_LIST_TRANSACTIONS = 0x000941E4;
 
         /// <summary>
         /// Lets CreateFileW open a directory, such as a volume root, so the FSCTL queries below can
         /// run on it.
         /// </summary>
-        private const Binary FILE_FLAG_BACKUP_SEMANTICS = 0x02000000;
+        private const Int32 FILE_FLAG_BACKUP_SEMANTICS = 0x02000000;
 
         #endregion
 
