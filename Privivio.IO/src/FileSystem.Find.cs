@@ -379,7 +379,7 @@ namespace Privivio.IO
                         {
                             if (Marshal.GetLastWin32Error() == (Int32)SystemResult.MoreDataAvailable)
                             {
-                                bufferSize = (Int32)buffer.ToStructure<TxfResourceManagerEntryData>().BytesRequired;
+                                bufferSize = buffer.ToStructure<TxfResourceManagerEntryData>().BytesRequired;
                                 continue;
                             }
 

@@ -535,7 +535,7 @@ namespace Privivio.Platform
             /// <summary>
             /// Based on the rights requested when the key was opened, not on the key's actual ACL.
             /// </summary>
-            public bool IsReadOnly { get { return !((RegistryAccessRights)_key._accessRights).HasFlag(RegistryAccessRights.SetValue); } }
+            public bool IsReadOnly { get { return !_key._accessRights.HasFlag(RegistryAccessRights.SetValue); } }
 
             #endregion
             #region IEnumerable (typed)
@@ -749,7 +749,7 @@ namespace Privivio.Platform
 
             public int Count { get { CheckLoaded(); return _storage.Count; } }
 
-            public bool IsReadOnly { get { return !((RegistryAccessRights)_key._accessRights).HasFlag(RegistryAccessRights.SetValue); } }
+            public bool IsReadOnly { get { return !_key._accessRights.HasFlag(RegistryAccessRights.SetValue); } }
 
             #endregion
             #region IEnumerable (typed)
