@@ -39,7 +39,6 @@ namespace Privivio.Text
 		/// </summary>
 		private String CardinalNameFromValueInternal(Int64 numeralValue)
 		{
-			String formattedValue;
 			switch (numeralValue)
 			{
 				case 0: return "zero";
@@ -73,8 +72,7 @@ namespace Privivio.Text
 				default:
 					// The bracketed form is also what a caller sees when a composed value such as
 					// 25 is passed here directly.
-					formattedValue = String.Format(_numberProvider, "[{0}]", numeralValue);
-					return formattedValue;
+					return String.Format(_numberProvider, "[{0}]", numeralValue);
 			}
 		}
 
@@ -187,7 +185,6 @@ namespace Privivio.Text
 		/// </summary>
 		private String OrdinalNameFromValueInternal(Int64 numeralValue)
 		{
-			String formattedValue;
 			switch (numeralValue)
 			{
 				case 1: return "first";
@@ -218,8 +215,7 @@ namespace Privivio.Text
 				case 80: return "eightieth";
 				case 90: return "ninetieth";
 				default:
-					formattedValue = String.Format(_numberProvider, "[{0}]", numeralValue);
-					return formattedValue;
+					return String.Format(_numberProvider, "[{0}]", numeralValue);
 			}
 		}
 
