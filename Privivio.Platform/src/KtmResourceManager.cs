@@ -89,8 +89,8 @@ namespace Privivio.Platform
             // KtmEnlistmentNotification is read.
             using (NativeMemory memory = new NativeMemory(0x100))
             {
-                int num;
-                if (NativeMethods.GetNotificationResourceManager(_handle, memory.Pointer, memory.Size, timeout, out num))
+                int returnLength;
+                if (NativeMethods.GetNotificationResourceManager(_handle, memory.Pointer, memory.Size, timeout, out returnLength))
                 {
                     KtmEnlistmentNotification notification = memory.ToStructure<KtmEnlistmentNotification>();
                     return new KtmNotificationInfo(notification.Type, notification.VirtualClock);

@@ -18,10 +18,10 @@ namespace Privivio.Platform
         [SecurityCritical]
         protected override bool ReleaseHandle()
         {
-            long num = handle.ToInt64();
+            long handleValue = handle.ToInt64();
             // Values at or above 0x80000000 are treated as predefined root keys, which are never
             // closed, so release reports success.
-            return ((num >= 0x80000000L) || (NativeMethods.RegCloseKey(handle) == 0));
+            return ((handleValue >= 0x80000000L) || (NativeMethods.RegCloseKey(handle) == 0));
         }
     }
 }

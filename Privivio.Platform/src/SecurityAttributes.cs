@@ -29,15 +29,15 @@ namespace Privivio.Platform
                 {
                     // Three pointer-sized slots: length, descriptor pointer, inherit flag; e.g. 24
                     // bytes on 64-bit, 12 on 32-bit.
-                    int num = IntPtr.Size * 3;
+                    int length = IntPtr.Size * 3;
                     int binaryLength = securityDescriptor.BinaryLength;
-                    _saPointer = Marshal.AllocHGlobal(num);
+                    _saPointer = Marshal.AllocHGlobal(length);
                     _sdPointer = Marshal.AllocHGlobal(binaryLength);
                     byte[] binaryForm = new byte[binaryLength];
                     securityDescriptor.GetBinaryForm(binaryForm, 0);
                     Marshal.Copy(binaryForm, 0, _sdPointer, binaryLength);
                     // nLength records the full block size, padding included.
-                    Marshal.WriteInt32(_saPointer, 0, num);
+                    Marshal.WriteInt32(_saPointer, 0, length);
                     Marshal.WriteIntPtr(_saPointer, IntPtr.Size, _sdPointer);
                     Marshal.WriteInt32(_saPointer, IntPtr.Size * 2, inheritHandle ? 1 : 0);
                 }
